@@ -1,0 +1,39 @@
+using Newtonsoft.Json;
+using System;
+using Xamarin.Forms.Maps;
+
+namespace ReliefCenetersApp.Model
+{
+    /// <summary>
+    /// One relief centre as sent by the server; coordinates arrive as numbers, unlike the string
+    /// lat/lon of the request models.
+    /// </summary>
+    public class MapModel
+    {
+        [JsonProperty("lat")]
+        public double lat { get; set; }
+        [JsonProperty("lon")]
+        public double lon { get; set; }
+        [JsonProperty("name")]
+        public string name { get; set; }
+        [JsonProperty("addr")]
+        public string addr { get; set; }
+        [JsonProperty("phn")]
+        public string phn { get; set; }
+    }
+
+    /// <summary>
+    /// A place shown on the map; marker holds the Pin built for it so the pin can be found or
+    /// removed later.
+    /// </summary>
+    public class Place
+    {
+        public string Name { get; set; }
+        public string Vicinity { get; set; }
+        public Position Location { get; set; }
+        public Uri Icon { get; set; }
+        public string PinCode { get; set; }
+
+        public Pin marker { get; set; }
+    }
+}

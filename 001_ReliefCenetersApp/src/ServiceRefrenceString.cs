@@ -1,0 +1,16 @@
+namespace ReliefCenetersApp
+{
+   public  class ServiceRefrenceString
+    {
+
+        /// <summary>
+        /// Base address of the relief-centre web service; the trailing slash lets callers append
+        /// method paths.
+        /// </summary>
+        public string ServiceURL = "http://reliefservice.example/api/ReliefCenter/";
+        public ServiceRefrenceString()
+        {
+        }
+    }
+   
+}

@@ -1,0 +1,311 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using Newtonsoft.Json;
+using Plugin.Media;
+using Plugin.Media.Abstractions;
+using ReliefCenetersApp.Interface;
+using ReliefCenetersApp.Model;
+using Rg.Plugins.Popup.Extensions;
+using Xamarin.Forms;
+using Xamarin.Forms.Maps;
+using Xamarin.Forms.Xaml;
+
+namespace ReliefCenetersApp.View
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class HelpSaveView : ContentPage
+    {
+        ServiceRefrenceString srf = new ServiceRefrenceString();
+        private string cameraimageName = "";
+        private string Proffilepath = "";
+        private string currentLat = "";
+        private string currentLong = "";
+        Geocoder geoCoder;
+        private System.Collections.Generic.List<string> statusIdCollection = new System.Collections.Generic.List<string>();
+        int status, statusIndex;
+        int isclicked;
+        string getActionName = "";
+        int helpId = 0;
+        public HelpSaveView(string currlat,string currlon,int SavedId)
+        {
+            InitializeComponent();
+            helpId = SavedId;
+            currentLat = currlat;
+            currentLong = currlon;
+            var tapimageasset = new TapGestureRecognizer();
+            tapimageasset.Tapped += TapImageasset_Tapped;
+            imgclick.GestureRecognizers.Add(tapimageasset);
+            var tapimagezoom = new TapGestureRecognizer();
+            tapimagezoom.Tapped += TapImagezoom_Tapped;
+            imgrc.GestureRecognizers.Add(tapimagezoom);
+
+            var tapimagesave = new TapGestureRecognizer();
+            tapimagesave.Tapped += TapImageSave_Tapped;
+            imgbtnsave.GestureRecognizers.Add(tapimagesave);
+
+            var tapimagecencel = new TapGestureRecognizer();
+            tapimagecencel.Tapped += TapImagecencel_Tapped;
+            imgbtncancel.GestureRecognizers.Add(tapimagecencel);
+            this.Appearing += HelpSaveView_Appearing;
+        }
+
+        private void TapImagecencel_Tapped(object sender, EventArgs e)
+        {
+            NavigationPage InstallPage = new NavigationPage(new MapView());
+            App.Current.MainPage = InstallPage;
+        }
+
+        /// <summary>
+        /// Tapping save runs only while isclicked is 0, so repeated taps during the confirm dialog
+        /// or upload start no second request. Every outcome that returns to this screen resets it
+        /// to 0.
+        /// </summary>
+        private async void TapImageSave_Tapped(object sender, EventArgs e)
+        {
+            var loadingPage = new LoadingPopupPage();
+            if (isclicked == 0)
+            {
+                isclicked = isclicked + 1;
+                
+                await Navigation.PushPopupAsync(loadingPage);
+                var result = await UserDialogs.Instance.ConfirmAsync(new ConfirmConfig
+                {
+                    Title = "Save",
+                    Message = "Do you want to Save?",
+                    OkText = "Yes",
+                    CancelText = "No"
+                });
+
+                if (result == true)
+                {
+                    // No photo was attached, so the literal text "Null" is sent as the image name
+                    // in place of a file name.
+                    if (Proffilepath == "")
+                    {
+                        Proffilepath = "Null";
+                    }
+                    else if (getActionName == "Gallery")
+                    {                      
+                        var imagePath = DateTime.Now.ToString("yyyyMMddHHmmss") + ".png";
+                        DependencyService.Get<ISendPicture>().sendhelpImageCamera(Proffilepath, imagePath);
+                        Proffilepath = imagePath;
+                    }
+                    else
+                    {
+                        DependencyService.Get<ISendPicture>().sendhelpImageCamera(Proffilepath, cameraimageName);
+                        Proffilepath = cameraimageName;                        
+                    }
+                    int sucess = await UpdateHelp();
+                    if(sucess > 0)
+                    {
+                        isclicked = 0;
+                        await Navigation.RemovePopupPageAsync(loadingPage);
+                        await DisplayAlert("Help Request Sent", "Thank you for updating status.Take care.", "OK");
+                        NavigationPage InstallPage = new NavigationPage(new MapView());
+                        App.Current.MainPage = InstallPage;
+                    }
+                    else
+                    {
+                        isclicked = 0;
+                    }                   
+                }
+                else
+                {
+                    isclicked = 0;
+                }
+            }
+            // Runs on every path, including when the tap was ignored because a save was already in
+            // progress.
+            await Navigation.RemovePopupPageAsync(loadingPage);
+        }
+
+        /// <summary>
+        /// Clears the tap guard each time the page shows again, for example after the zoom view is
+        /// closed.
+        /// </summary>
+        private void HelpSaveView_Appearing(object sender, EventArgs e)
+        {
+            isclicked = 0;
+        }
+        /// <summary>
+        /// Shares the save guard, so zooming is blocked while a save is running. Once zoom opens,
+        /// the guard stays set until this page appears again.
+        /// </summary>
+        private void TapImagezoom_Tapped(object sender, EventArgs e)
+        {
+            if (isclicked == 0)
+            {
+                isclicked = isclicked + 1;
+                Navigation.PushModalAsync(new ImageView(Proffilepath));
+
+            }
+        }
+
+        private async void TapImageasset_Tapped(object sender, EventArgs e)
+        {
+
+            try
+            {
+                // If camera permission is missing, this tap only asks for it and shows no picker,
+                // so the user has to tap again afterwards.
+                var permission = DependencyService.Get<IPermissions>();
+                if (!permission.GetCameraPermissionAsync())
+                {
+                    await permission.SetCameraPermissionAsync();
+                }
+                else
+                {
+                    string action = await DisplayActionSheet("Select Image From", "Cancel", null, "Gallery", "Camera");
+                    if (action == "Gallery")
+                    {
+                        getActionName = "Gallery";
+                        await CrossMedia.Current.Initialize();
+                        var file = await CrossMedia.Current.PickPhotoAsync();
+                        if (file == null)
+                            return;
+                        Proffilepath = file.Path;
+                        // The preview is shrunk to 300x300 from the picked file's stream, and the
+                        // media file is disposed inside the callback once its bytes are read.
+                        imgrc.Source = ImageSource.FromStream(() =>
+                        {
+                            var stream = new MemoryStream(ImageResizer.ResizeImage(ReadFully(file.GetStream()), 300, 300));
+                            file.Dispose();
+                            return stream;
+                        });
+                    }
+                    if (action == "Camera")
+                    {
+                        try
+                        {
+                            getActionName = "Camera";
+                            await CrossMedia.Current.Initialize();
+                            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
+                            {
+                                await DisplayAlert("No Camera", "No camera available.", "OK");
+                                return;
+                            }
+                            // The camera photo gets a timestamp name to second precision, so two
+                            // photos taken in the same second get the same name.
+                            var file = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
+                            {
+                                Directory = "MServiceTicketing",
+                                Name = DateTime.Now.ToString("yyyyMMddHHmmss") + ".png"
+                            });
+
+                            if (file == null)
+                                return;
+                            Proffilepath = file.Path.ToString();
+                            // Only the file name is kept for the upload. The full path stays in
+                            // Proffilepath for the preview and the zoom view.
+                            cameraimageName = Proffilepath.Split('/').Last();
+                            imgrc.Source = null;
+                            imgrc.Source = ImageSource.FromFile(Proffilepath);
+                            imgrc.Source = ImageSource.FromStream(() =>
+                            {
+                                var stream = new MemoryStream(ImageResizer.ResizeImage(ReadFully(file.GetStream()), 300, 300));
+                                file.Dispose();
+                                return stream;
+                            });
+
+
+                        }
+                        catch (Exception ex)
+                        {
+                            return;
+                        }
+
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+
+            }
+        }
+
+        /// <summary>
+        /// Copies the whole stream in 16 KB chunks until Read returns 0, and returns the bytes as
+        /// an array. The stream's position is not reset first.
+        /// </summary>
+        public static byte[] ReadFully(Stream input)
+        {
+            byte[] buffer = new byte[16 * 1024];
+            using (MemoryStream ms = new MemoryStream())
+            {
+                int read;
+                while ((read = input.Read(buffer, 0, buffer.Length)) > 0)
+                {
+                    ms.Write(buffer, 0, read);
+                }
+                return ms.ToArray();
+            }
+        }
+        /// <summary>
+        /// Posts location, head count, user id and image name to ChangeHelpDetails. Returns 1 when
+        /// the post completes, whatever its status code, and returns 3 after showing an alert if
+        /// anything throws, including the 10 second timeout.
+        /// </summary>
+        public async Task<int> UpdateHelp()
+        {
+            string Userproff = "";
+            // Turns a full path into its last segment, for example "a/b/photo.png" becomes
+            // "photo.png". An empty path becomes "Null".
+            if (Proffilepath == "")
+            {
+                Userproff = "Null";
+            }
+            else
+            {
+                Userproff = Proffilepath.Split('/').Last();
+            }
+            // An empty head count defaults to 1, the person asking, which matches the field's
+            // initial value.
+            if(txtname.Text == "")
+            {
+                txtname.Text = "1";
+            }
+            Update asset = new Update();
+            asset.lat = currentLat;
+            asset.lon = currentLong;
+            // The id passed in when the page was created is sent as the user id.
+            asset.userId = helpId.ToString();
+            asset.members = txtname.Text;
+            asset.imagepath = Userproff;
+            HttpClient hc = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
+            string url = srf.ServiceURL + "ChangeHelpDetails";
+            try
+            {
+                var content = new StringContent(JsonConvert.SerializeObject(asset), Encoding.UTF8, "application/json");
+                HttpResponseMessage response = hc.PostAsync(url, content).Result;
+                if (response.IsSuccessStatusCode)
+                {
+                    using (HttpContent readresult = response.Content)
+                    {
+                        var results = Convert.ToInt32(readresult.ReadAsStringAsync().Result);
+                    }
+                }
+                return 1;
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Alert!", "This action could not be performed now.Please try again.", "OK");
+                return 3;
+            }
+        }
+        /// <summary>
+        /// Returning true consumes the back press. The app then replaces the whole navigation stack
+        /// with a new map page instead of popping this page.
+        /// </summary>
+        protected override bool OnBackButtonPressed()
+        {
+            NavigationPage InstallPage = new NavigationPage(new MapView());
+            App.Current.MainPage = InstallPage;
+            return true;
+        }
+    }
+}

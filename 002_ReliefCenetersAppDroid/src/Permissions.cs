@@ -1,0 +1,95 @@
+using ReliefCenetersApp.Interface;
+using Android.Support.V4.Content;
+using Android.Content.PM;
+using Android.OS;
+using Android.Support.V4.App;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Android.App;
+
+namespace ReliefCenetersApp.Droid
+{
+    public class Permissions : IPermissions
+    {
+        public Permissions()
+        {
+        }
+
+          /// <summary>
+          /// Four entries, so answering this request does not meet MainActivity's three-result
+          /// check.
+          /// </summary>
+          readonly string[] PermissionsGroupLocation =
+            {
+                Android.Manifest.Permission.Camera,
+                Android.Manifest.Permission.Flashlight,
+            Android.Manifest.Permission.WriteExternalStorage,
+            Android.Manifest.Permission.ReadExternalStorage
+        };
+        readonly string[] PermissionsGroupLocationMobile =
+            {
+            Android.Manifest.Permission.AccessCoarseLocation,
+            Android.Manifest.Permission.AccessFineLocation,
+            Android.Manifest.Permission.ReadPhoneState
+        };
+
+        /// <summary>
+        /// Below API 23, this always returns true. Otherwise it returns true only when camera
+        /// permission is granted.
+        /// </summary>
+        public bool GetCameraPermissionAsync()
+        {
+            if ((int)Build.VERSION.SdkInt < 23)
+            {
+                return true;
+            }
+            var status = ContextCompat.CheckSelfPermission(Android.App.Application.Context, Android.Manifest.Permission.Camera);
+            if (status != Permission.Granted)
+            {
+                return false;
+            }
+            return (status == Permission.Granted);
+        }
+
+        /// <summary>
+        /// Request codes of 0 are delivered to MainActivity.OnRequestPermissionsResult. The task
+        /// completes once the request is issued, not when the user answers.
+        /// </summary>
+        public Task SetCameraPermissionAsync()
+        {
+            MainActivity activity = Forms.Context as MainActivity;
+            return Task.Run(() =>
+            {
+                ActivityCompat.RequestPermissions(activity, PermissionsGroupLocation, 0);
+            });
+        }
+
+        public bool GetLocationPermissionAsync()
+        {
+            if ((int)Build.VERSION.SdkInt < 23)
+            {
+                return true;
+            }
+            var status = ContextCompat.CheckSelfPermission(Android.App.Application.Context, Android.Manifest.Permission.AccessFineLocation);
+            if (status != Permission.Granted)
+            {
+                return false;
+            }
+            return (status == Permission.Granted);
+        }
+
+        /// <summary>
+        /// The bool is the task's IsCompleted value when the method returns, not the user's answer.
+        /// The three-entry group makes MainActivity load the App again once the user answers.
+        /// </summary>
+        public async Task<bool> SetLocationPermissionAsync()
+        {
+            MainActivity activity = Forms.Context as MainActivity;
+            return Task.Run(() =>
+                {
+                    ActivityCompat.RequestPermissions(activity, PermissionsGroupLocationMobile, 0);
+                }).IsCompleted;
+        }
+
+    }
+}
