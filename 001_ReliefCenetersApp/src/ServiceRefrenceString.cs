@@ -7,7 +7,7 @@ namespace ReliefCenetersApp
         /// Base address of the relief-centre web service; the trailing slash lets callers append
         /// method paths.
         /// </summary>
-        public string ServiceURL = "http://reliefservice.example/api/ReliefCenter/";
+        public string ServiceURL = System.Environment.GetEnvironmentVariable("RELIEF_SERVICE_URL") ?? "http://reliefservice.example/api/ReliefCenter/";
         public ServiceRefrenceString()
         {
         }

@@ -5,6 +5,7 @@ using Android.OS;
 using Android.Widget;
 using ReliefCenetersApp.Interface;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ReliefCenetersApp.Droid.AndroidMethods))]
 namespace ReliefCenetersApp.Droid
 {
     public class AndroidMethods : IAndroidMethods

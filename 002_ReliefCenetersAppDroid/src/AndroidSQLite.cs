@@ -1,12 +1,11 @@
 using System;
 using System.IO;
-using Android.Content.Res;
 using Android.Graphics;
 using Android.OS;
-using Java.IO;
 using ReliefCenetersApp.Interface;
 using SQLite;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ReliefCenetersApp.Droid.AndroidSQLite))]
 namespace ReliefCenetersApp.Droid
 {
     public class AndroidSQLite : Java.Lang.Object, ISQLite

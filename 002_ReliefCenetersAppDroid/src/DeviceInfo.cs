@@ -4,11 +4,10 @@ using Android.Content;
 using Android.OS;
 using Android.Provider;
 using Android.Telephony;
-using Android.Text;
-using Android.Views;
 using Android.Widget;
 using ReliefCenetersApp.Interface;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ReliefCenetersApp.Droid.DeviceInfo))]
 namespace ReliefCenetersApp.Droid
 {
 

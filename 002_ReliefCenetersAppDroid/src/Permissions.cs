@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Android.App;
 
+[assembly: Dependency(typeof(ReliefCenetersApp.Droid.Permissions))]
 namespace ReliefCenetersApp.Droid
 {
     public class Permissions : IPermissions

@@ -131,9 +131,10 @@ namespace ReliefCenetersApp.Droid
 
         }
 
-        string centerpath = "ftp://files.example/uploads.example/wwwroot/center/";
-        string helppath = "ftp://files.example/uploads.example/wwwroot/help/";
-        string safepath = "ftp://files.example/uploads.example/wwwroot/safe/";
+        static string ftppath = Environment.GetEnvironmentVariable("RELIEF_FTP_URL") ?? "ftp://files.example/uploads.example/wwwroot/";
+        string centerpath = ftppath + "center/";
+        string helppath = ftppath + "help/";
+        string safepath = ftppath + "safe/";
 
         string username = "<FTP_USERNAME>";
         string password = "<FTP_PASSWORD>";
