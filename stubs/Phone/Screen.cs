@@ -104,10 +104,16 @@ namespace Phone
             };
             app.ModalPushed += (sender, e) =>
             {
+                Current().SendDisappearing();
                 modals.Add(e.Modal);
                 Show(e.Modal);
             };
-            app.ModalPopped += (sender, e) => modals.Remove(e.Modal);
+            app.ModalPopped += (sender, e) =>
+            {
+                modals.Remove(e.Modal);
+                e.Modal.SendDisappearing();
+                Handset.RunOnMainThread(Current().SendAppearing);
+            };
             PopupNavigation.Instance.Changed += (sender, e) =>
             {
                 var popup = (PopupPage)sender;
@@ -159,6 +165,7 @@ namespace Phone
                 Print("No launcher activity in " + appAssembly.GetName().Name);
                 Environment.Exit(1);
             }
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.DoNotVerify));
             Handset.Start();
             Handset.RunOnMainThread(() => ((Activity)Activator.CreateInstance(launcher)).PerformCreate(null));
             WaitQuiet();
@@ -245,10 +252,16 @@ namespace Phone
                     Back();
                     return;
                 case "pin":
-                    Named<Map>(null).Pins[int.Parse(argument)].SendMarkerClick();
-                    return;
+                    Map map = Named<Map>(null);
+                    if (map != null && int.TryParse(argument, out int pin) && pin >= 0 && pin < map.Pins.Count)
+                    {
+                        map.Pins[pin].SendMarkerClick();
+                        return;
+                    }
+                    break;
             }
             Element view = Named<Element>(argument);
+            int.TryParse(rest, out int index);
             switch (command)
             {
                 case "type" when view is InputView input:
@@ -263,11 +276,11 @@ namespace Phone
                         recognizer.SendTapped(tapped);
                     }
                     return;
-                case "pick" when view is Picker picker:
-                    picker.SelectedIndex = int.Parse(rest);
+                case "pick" when view is Picker picker && index < picker.Items.Count:
+                    picker.SelectedIndex = index;
                     return;
-                case "select" when view is ListView list:
-                    list.SelectedItem = list.ItemsSource.Cast<object>().ElementAt(int.Parse(rest));
+                case "select" when view is ListView list && list.ItemsSource != null && index < list.ItemsSource.Cast<object>().Count():
+                    list.SelectedItem = list.ItemsSource.Cast<object>().ElementAt(index);
                     return;
                 case "refresh" when view is ListView list:
                     list.SendRefreshing();
