@@ -189,7 +189,7 @@ namespace Android.App
                     string answer = await Screen.Ask("PERMISSION", "Allow ReliefCenetersApp to " + string.Join(", ", asked.Select(p => p.Split('.').Last())) + "?", "Allow", "Deny");
                     foreach (var p in asked)
                     {
-                        (answer == "Allow" ? Handset.Granted : Handset.Denied).Add(p);
+                        Handset.Answer(p, answer == "Allow");
                     }
                 }
                 OnRequestPermissionsResult(requestCode, permissions, permissions.Select(CheckSelfPermission).ToArray());

@@ -30,6 +30,9 @@ namespace Phone
         public static HashSet<string> Granted { get; } = new HashSet<string>();
         public static HashSet<string> Denied { get; } = new HashSet<string>();
 
+        /// <summary>The user's answers, kept as Android keeps them: "+name" granted, "-name" denied.</summary>
+        static readonly string permissionsFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".android-permissions");
+
         /// <summary>The uses-permission entries of the app's AndroidManifest.xml.</summary>
         public static HashSet<string> Declared { get; } = new HashSet<string>(
             XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Properties", "AndroidManifest.xml"))
@@ -47,6 +50,10 @@ namespace Phone
 
         static Handset()
         {
+            foreach (string line in File.Exists(permissionsFile) ? File.ReadAllLines(permissionsFile) : new string[0])
+            {
+                (line[0] == '+' ? Granted : Denied).Add(line.Substring(1));
+            }
             SetLocation(Environment.GetEnvironmentVariable("PHONE_LOCATION") ?? "9.9312 76.2673");
         }
 
@@ -61,6 +68,13 @@ namespace Phone
                 Longitude = double.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture);
                 LocationChanged?.Invoke();
             }
+        }
+
+        internal static void Answer(string permission, bool granted)
+        {
+            (granted ? Granted : Denied).Add(permission);
+            (granted ? Denied : Granted).Remove(permission);
+            File.WriteAllLines(permissionsFile, Granted.Select(p => "+" + p).Concat(Denied.Select(p => "-" + p)));
         }
 
         public static void RunOnMainThread(Action action)

@@ -240,9 +240,9 @@ namespace Phone
                 case "screen":
                     PrintScreen();
                     return;
-                case "location":
-                    Handset.SetLocation(argument + " " + rest);
-                    Print("location " + (Handset.LocationOn ? "on" : "off"));
+                case "location" when argument == "off" || argument == "on" && rest.Split(' ').All(n => double.TryParse(n, NumberStyles.Float, CultureInfo.InvariantCulture, out _)):
+                    Handset.SetLocation(argument == "on" ? rest : argument);
+                    Print("location " + argument);
                     return;
                 case "network":
                     Handset.NetworkOn = argument == "on";
