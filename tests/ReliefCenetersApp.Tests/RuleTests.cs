@@ -1,0 +1,134 @@
+using System.IO;
+using System.Linq;
+using SkiaSharp;
+using Xunit;
+
+namespace ReliefCenetersApp.Tests
+{
+    /// <summary>The rules, branches and error paths the jobs rest on.</summary>
+    [Collection("phone")]
+    public class RuleTests
+    {
+        readonly Servers servers;
+
+        public RuleTests(Servers servers)
+        {
+            this.servers = servers;
+        }
+
+        static void Ordered(string output, params string[] parts)
+        {
+            int at = 0;
+            foreach (string part in parts)
+            {
+                int found = output.IndexOf(part, at);
+                Assert.True(found >= 0, "missing, in order: " + part + "\n" + output);
+                at = found + part.Length;
+            }
+        }
+
+        [Theory]
+        [InlineData(600, 900, 200, 300)]
+        [InlineData(800, 600, 300, 225)]
+        public void ImageResizerScalesTheLongerSideAndKeepsTheAspect(int width, int height, int scaledWidth, int scaledHeight)
+        {
+            string photo = new Phone(servers).Photo(width, height);
+            byte[] resized = ImageResizer.ResizeImage(File.ReadAllBytes(photo), 300, 300);
+            using (var codec = SKCodec.Create(new MemoryStream(resized)))
+            {
+                Assert.Equal(SKEncodedImageFormat.Jpeg, codec.EncodedFormat);
+                Assert.Equal(new SKSizeI(scaledWidth, scaledHeight), codec.Info.Size);
+            }
+        }
+
+        [Fact]
+        public void LoginChecksNameThenMobileAndCapsTheMobile()
+        {
+            int mark = servers.LogCount;
+            string output = new Phone(servers).Run("Allow", "tap btnlogin", "OK", "type txtname Ravi", "tap btnlogin", "OK",
+                "type txtphn 98470123456789012345", "screen");
+            Ordered(output, "ALERT Login failed: Please enter correct login details and try again!", "ALERT Login failed: Please enter mobile no.",
+                "txtphn Entry: \"984701234567890\"");
+            Assert.Empty(servers.Received(mark, "SaveUserDetails"));
+        }
+
+        [Fact]
+        public void LoginReportsNoNetworkAndANonNumericReply()
+        {
+            Ordered(new Phone(servers, "PHONE_NETWORK", "off").Run("Allow", "type txtname Ravi", "type txtphn 9847000001", "tap btnlogin", "OK", "screen"),
+                "ALERT Login failed: Please enter correct login details and try again!", "> OK", "== Login");
+            using (var empty = new EmptyService())
+            {
+                var phone = new Phone(servers, "RELIEF_SERVICE_URL", empty.Url);
+                Ordered(phone.Run("Allow", "type txtname Ravi", "type txtphn 9847000001", "tap btnlogin", "OK", "screen"),
+                    "ALERT Alert!: This action could not be performed now.Please try again.", "> OK", "== Login");
+                Assert.Empty(phone.Users());
+            }
+        }
+
+        [Fact]
+        public void RegisteringWithLocationOffUpdatesTheLocationOnReturn()
+        {
+            int mark = servers.LogCount;
+            string output = new Phone(servers, "PHONE_LOCATION", "off").Run("Allow", "type txtname Meera", "type txtphn 9847000002", "tap btnlogin",
+                "OK", "location on 10.5 76.2", "back", "OK", "OK");
+            Ordered(output, "CONFIRM Login: You have been successfully registered. However your location is not updated.",
+                "OPEN android.settings.LOCATION_SOURCE_SETTINGS", "> back", "ALERT Login: Your location has been successfully updated.", "== MapView");
+            Assert.Equal("Null", (string)servers.Received(mark, "SaveUserDetails").Single()["lat"]);
+            var change = servers.Received(mark, "ChangeUserDetails").Single();
+            Assert.Equal("10.5", (string)change["lat"]);
+            Assert.Equal("76.2", (string)change["lon"]);
+        }
+
+        [Fact]
+        public void OnlyALoggedInUserIsKeptAndRegisteringReplacesStoredUsers()
+        {
+            var phone = new Phone(servers);
+            phone.Store(new Model.UserInfoModel { m_userId = 5000, m_Name = "Old", loginStatus = 0 });
+            string output = phone.Run("Allow", "type txtname Ravi", "type txtphn 9847000003", "tap btnlogin", "OK", "OK");
+            Ordered(output, "== Login", "ALERT Login: You have been successfully registered", "== MapView");
+            var user = phone.Users().Single();
+            Assert.Equal("Ravi", user.m_Name);
+            Assert.NotEqual(5000, user.m_userId);
+        }
+
+        [Fact]
+        public void CentreChecksComeInOrderAndDistrictsFollowTheState()
+        {
+            int mark = servers.LogCount;
+            string output = new Phone(servers).WithUser(20).Run("Allow", "tap btnrc", "tap imgbtnsave", "OK", "type txtname Camp B",
+                "pick statepicker 0", "tap imgbtnsave", "OK", "pick statepicker 17", "tap imgbtnsave", "OK", "screen",
+                "pick districtpicker 2", "tap imgbtnsave", "OK");
+            Ordered(output, "ALERT Alert!: Please enter relief center name.", "ALERT Alert!: Please select state.",
+                "ALERT Alert!: Please select district.", "districtpicker Picker: selected -1 of [-- Select District --, Dakshina Kannada, Kodagu, Udupi]",
+                "ALERT Alert!: Please enter contact number.");
+            Assert.Empty(servers.Received(mark, "SaveReliefCenter"));
+        }
+
+        [Fact]
+        public void DeniedPermissionsGiveNoPhoneNumberAndARationaleNextTime()
+        {
+            var phone = new Phone(servers, "PHONE_NUMBER", "9847012345");
+            int mark = servers.LogCount;
+            string output = phone.Run("Deny", "type txtname Ravi", "type txtphn 9847000004", "tap btnlogin", "OK", "OK");
+            Ordered(output, "== Login", "txtphn Entry: \"\"", "ALERT Login: You have been successfully registered");
+            Assert.Equal("0", (string)servers.Received(mark, "SaveUserDetails").Single()["IMEIno"]);
+            output = phone.Run("Cancel");
+            Ordered(output, "DIALOG Permissions Needed: The application need special permissions to continue", "TOAST Cancelled!");
+            Assert.DoesNotContain("== MapView", output);
+        }
+
+        [Fact]
+        public void HelplinesShowNoRecordWhenEmptyAndAlertOffline()
+        {
+            using (var empty = new EmptyService())
+            {
+                string output = new Phone(servers, "RELIEF_SERVICE_URL", empty.Url).WithUser(21).Run("Allow", "tap btnhelpline", "tap btnreshresh", "screen");
+                Ordered(output, "== HelplineView", "custListView ListView: 0 rows (hidden)", "lblrecord Label: \"No record found.\"\n",
+                    "btnreshresh Button: \"Refresh\"\n", "> screen", "lblrecord Label: \"No record found.\"\n");
+            }
+            string offline = new Phone(servers, "PHONE_NETWORK", "off").WithUser(22).Run("Allow", "tap btnhelpline", "OK");
+            Ordered(offline, "ALERT Alert!: Please Check Internet Connection and try again!!!", "== HelplineView");
+        }
+    }
+}
