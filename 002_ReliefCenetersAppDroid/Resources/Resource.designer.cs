@@ -1,4 +1,5 @@
-// Resource ids for the files under Resources, numbered as aapt numbers them.
+// Resource ids for the resources the code names. A Xamarin.Android build has aapt generate this
+// file; here that needs the Android platform and AppCompat resources, which no registry serves.
 namespace ReliefCenetersApp.Droid
 {
     public partial class Resource

@@ -146,6 +146,18 @@ namespace ReliefCenetersApp.Tests
             }
         }
 
+        /// <summary>Asserts that the screen printed the parts in this order.</summary>
+        public static void Ordered(string output, params string[] parts)
+        {
+            int at = 0;
+            foreach (string part in parts)
+            {
+                int found = output.IndexOf(part, at);
+                Assert.True(found >= 0, "missing, in order: " + part + "\n" + output);
+                at = found + part.Length;
+            }
+        }
+
         /// <summary>Types the commands on the screen, one a line, and gives what it printed.</summary>
         public string Run(params string[] commands)
         {

@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using SkiaSharp;
 using Xunit;
+using static ReliefCenetersApp.Tests.Phone;
 
 namespace ReliefCenetersApp.Tests
 {
@@ -14,17 +15,6 @@ namespace ReliefCenetersApp.Tests
         public RuleTests(Servers servers)
         {
             this.servers = servers;
-        }
-
-        static void Ordered(string output, params string[] parts)
-        {
-            int at = 0;
-            foreach (string part in parts)
-            {
-                int found = output.IndexOf(part, at);
-                Assert.True(found >= 0, "missing, in order: " + part + "\n" + output);
-                at = found + part.Length;
-            }
         }
 
         [Theory]
