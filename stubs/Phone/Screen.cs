@@ -106,7 +106,7 @@ namespace Phone
             {
                 Current().SendDisappearing();
                 modals.Add(e.Modal);
-                Show(e.Modal);
+                Show("MODAL", e.Modal);
             };
             app.ModalPopped += (sender, e) =>
             {
@@ -119,7 +119,7 @@ namespace Phone
                 var popup = (PopupPage)sender;
                 if (PopupNavigation.Instance.PopupStack.Contains(popup))
                 {
-                    Show(popup);
+                    Show("POPUP", popup);
                 }
             };
             ShowMainPage();
@@ -132,11 +132,12 @@ namespace Phone
             mainPage?.SendDisappearing();
             modals.Clear();
             mainPage = app.MainPage;
-            Show(mainPage);
+            Show("PAGE", mainPage);
         }
 
-        static void Show(Page page)
+        static void Show(string kind, Page page)
         {
+            Print(kind + " " + (page is NavigationPage shownPage ? shownPage.CurrentPage : page).GetType().Name);
             page.IsPlatformEnabled = true;
             if (page is NavigationPage navigationPage)
             {
