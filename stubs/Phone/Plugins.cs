@@ -241,7 +241,6 @@ namespace Plugin.CurrentActivity
 {
     public interface ICurrentActivity
     {
-        Activity Activity { get; }
         void Init(Activity activity, Bundle bundle);
     }
 
@@ -249,11 +248,9 @@ namespace Plugin.CurrentActivity
     {
         public static ICurrentActivity Current { get; } = new CrossCurrentActivity();
 
-        public Activity Activity { get; private set; }
-
+        /// <summary>The stand-in phone already knows its one activity (Handset.Activity).</summary>
         public void Init(Activity activity, Bundle bundle)
         {
-            Activity = activity;
         }
     }
 }

@@ -2,7 +2,6 @@
 // activity, prints the top page, alerts, dialogs and opened links, and reads one command a line.
 using System;
 using System.CodeDom.Compiler;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
