@@ -217,13 +217,13 @@ namespace Plugin.Media
 
         public async Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null)
         {
-            string path = await Screen.AskText("GALLERY", "choose an image file (path)");
+            string path = await Screen.Ask("GALLERY", "choose an image file (path)");
             return File.Exists(path) ? new MediaFile(Path.GetFullPath(path)) : null;
         }
 
         public async Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options)
         {
-            string path = await Screen.AskText("CAMERA", "take a photo (image file path)");
+            string path = await Screen.Ask("CAMERA", "take a photo (image file path)");
             if (!File.Exists(path))
             {
                 return null;

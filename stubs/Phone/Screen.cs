@@ -34,6 +34,7 @@ namespace Phone
         static readonly ConditionalWeakTable<ImageSource, string> loadedImages = new ConditionalWeakTable<ImageSource, string>();
         static Xamarin.Forms.Application app;
         static string otherScreen;
+        static Page mainPage;
         static object shown;
 
         public static void Print(string line)
@@ -44,7 +45,10 @@ namespace Phone
             }
         }
 
-        /// <summary>Shows a dialog; the next line typed that names one of its buttons answers it.</summary>
+        /// <summary>
+        /// Shows a dialog; the next line typed that names one of its buttons answers it, or any line
+        /// when it has no buttons.
+        /// </summary>
         public static Task<string> Ask(string kind, string text, params string[] answers)
         {
             var dialog = new Dialog { Answers = answers.Where(a => a != null).ToArray() };
@@ -54,12 +58,6 @@ namespace Phone
                 dialogs.Add(dialog);
             }
             return dialog.Answer.Task;
-        }
-
-        /// <summary>Shows a dialog that takes the next line typed, whatever it is.</summary>
-        public static Task<string> AskText(string kind, string text)
-        {
-            return Ask(kind, text);
         }
 
         /// <summary>Another app or screen comes over this one, which pauses until back.</summary>
@@ -123,8 +121,6 @@ namespace Phone
             };
             ShowMainPage();
         }
-
-        static Page mainPage;
 
         static void ShowMainPage()
         {
