@@ -177,12 +177,14 @@ namespace Android.App
 
         /// <summary>
         /// Asks the user for the declared permissions not yet granted; one the manifest does not
-        /// declare is denied without asking. The answer reaches OnRequestPermissionsResult.
+        /// declare is denied without asking. The dialog pauses the app; the answer reaches
+        /// OnRequestPermissionsResult before it resumes.
         /// </summary>
         public void RequestPermissions(string[] permissions, int requestCode)
         {
             Handset.RunOnMainThread(async () =>
             {
+                Screen.Pause();
                 var asked = permissions.Where(p => !Handset.Granted.Contains(p) && Handset.Declared.Contains(p)).ToArray();
                 if (asked.Length > 0)
                 {
@@ -193,6 +195,7 @@ namespace Android.App
                     }
                 }
                 OnRequestPermissionsResult(requestCode, permissions, permissions.Select(CheckSelfPermission).ToArray());
+                Screen.Resume();
             });
         }
     }
@@ -255,7 +258,7 @@ namespace Android.App
 
 namespace Android.Widget
 {
-    public enum ToastLength { Short, Long }
+    public enum ToastLength { Short }
 
     public class Toast
     {
@@ -302,9 +305,9 @@ namespace Android.Telephony
 
 namespace Android.Locations
 {
-    public enum Accuracy { Fine = 1, Coarse = 2 }
+    public enum Accuracy { Coarse = 2 }
 
-    public enum Power { Low = 1, Medium = 2, High = 3 }
+    public enum Power { High = 3 }
 
     public class Criteria
     {
@@ -363,7 +366,6 @@ namespace Android.Graphics
         public sealed class CompressFormat
         {
             public static readonly CompressFormat Jpeg = new CompressFormat(SKEncodedImageFormat.Jpeg);
-            public static readonly CompressFormat Png = new CompressFormat(SKEncodedImageFormat.Png);
             internal readonly SKEncodedImageFormat format;
 
             CompressFormat(SKEncodedImageFormat format)

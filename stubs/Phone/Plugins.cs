@@ -201,7 +201,8 @@ namespace Plugin.Media
 
     /// <summary>
     /// The gallery and the camera take an image file the user names; the camera stores its copy
-    /// under Pictures/Directory/Name in the home folder. An empty answer cancels.
+    /// under Pictures/Directory/Name in the home folder. An empty answer cancels. Both pause the
+    /// app while they are open; it resumes after the file is handed back.
     /// </summary>
     public class CrossMedia : IMedia
     {
@@ -217,13 +218,17 @@ namespace Plugin.Media
 
         public async Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null)
         {
+            Screen.Pause();
             string path = await Screen.Ask("GALLERY", "choose an image file (path)");
+            Screen.Resume();
             return File.Exists(path) ? new MediaFile(Path.GetFullPath(path)) : null;
         }
 
         public async Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options)
         {
+            Screen.Pause();
             string path = await Screen.Ask("CAMERA", "take a photo (image file path)");
+            Screen.Resume();
             if (!File.Exists(path))
             {
                 return null;

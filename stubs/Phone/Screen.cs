@@ -65,7 +65,19 @@ namespace Phone
         {
             Print("OPEN " + what);
             otherScreen = what;
+            Pause();
+        }
+
+        /// <summary>The app's activity goes under another one: its top page disappears.</summary>
+        internal static void Pause()
+        {
             Handset.RunOnMainThread(() => Current()?.SendDisappearing());
+        }
+
+        /// <summary>The app's activity comes back on top: its top page appears again.</summary>
+        internal static void Resume()
+        {
+            Handset.RunOnMainThread(() => Current()?.SendAppearing());
         }
 
         public static void CloseApp()
@@ -290,7 +302,7 @@ namespace Phone
             if (otherScreen != null)
             {
                 otherScreen = null;
-                Current()?.SendAppearing();
+                Resume();
                 return;
             }
             PopupPage popup = PopupNavigation.Instance.PopupStack.LastOrDefault();

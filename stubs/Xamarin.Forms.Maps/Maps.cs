@@ -5,9 +5,9 @@ using System.Collections.ObjectModel;
 
 namespace Xamarin.Forms.Maps
 {
-    public enum PinType { Generic, Place, SavedPin, SearchResult }
+    public enum PinType { Place }
 
-    public enum MapType { Street, Satellite, Hybrid }
+    public enum MapType { Street }
 
     public struct Position
     {
@@ -23,33 +23,17 @@ namespace Xamarin.Forms.Maps
 
     public struct Distance
     {
-        public Distance(double meters)
-        {
-            Meters = meters;
-        }
-
-        public double Meters { get; }
-
         public static Distance FromMiles(double miles)
         {
-            return new Distance(miles * 1609.344);
+            return new Distance();
         }
     }
 
     public class MapSpan
     {
-        public MapSpan(Position center, Distance radius)
-        {
-            Center = center;
-            Radius = radius;
-        }
-
-        public Position Center { get; }
-        public Distance Radius { get; }
-
         public static MapSpan FromCenterAndRadius(Position center, Distance radius)
         {
-            return new MapSpan(center, radius);
+            return new MapSpan();
         }
     }
 
@@ -75,11 +59,9 @@ namespace Xamarin.Forms.Maps
         public ObservableCollection<Pin> Pins { get; } = new ObservableCollection<Pin>();
         public bool IsShowingUser { get; set; }
         public MapType MapType { get; set; }
-        public MapSpan VisibleRegion { get; private set; }
-
+        /// <summary>No map is drawn, so there is no region to move to.</summary>
         public void MoveToRegion(MapSpan mapSpan)
         {
-            VisibleRegion = mapSpan;
         }
     }
 

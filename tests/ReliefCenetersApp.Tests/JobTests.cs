@@ -110,8 +110,9 @@ namespace ReliefCenetersApp.Tests
             var phone = new Phone(servers).WithUser(14);
             int mark = servers.LogCount;
             string output = phone.Run("Allow", "tap btnrc", "screen", "pick districtpicker 2", "type txtname Camp A", "type txtc1 0484 2222",
-                "tap imgclick", "Allow", "tap imgclick", "Camera", phone.Photo(400, 300), "tap imgbtnsave", "Yes", "OK", "tap btnhelp", "OK");
-            Ordered(output, "== AddReliefCenterView", "statepicker Picker: selected 18 of [-- Select State --", "ALERT Registered", "== MapView");
+                "tap imgclick", "Allow", "tap imgclick", "Camera", phone.Photo(400, 300), "tap imgrc", "back", "tap imgbtnsave", "Yes", "OK", "tap btnhelp", "OK");
+            Ordered(output, "== AddReliefCenterView", "statepicker Picker: selected 18 of [-- Select State --", "> tap imgrc", "MODAL ImageView",
+                "> back", "== AddReliefCenterView", "ALERT Registered", "== MapView");
             var centre = servers.Received(mark, "SaveReliefCenter").Single();
             Assert.Equal("18", (string)centre["state_Id"]);
             Assert.Equal("Kerala", (string)centre["state_Name"]);

@@ -158,7 +158,7 @@ namespace ReliefCenetersApp.Tests
             }
         }
 
-        /// <summary>Types the commands on the screen, one a line, and gives what it printed.</summary>
+        /// <summary>Types the commands on the screen, one a line, and gives what it printed; fails when the app does not end normally.</summary>
         public string Run(params string[] commands)
         {
             var info = new ProcessStartInfo("dotnet", Servers.Built("Launcher")) { RedirectStandardOutput = true, RedirectStandardInput = true };
@@ -175,6 +175,7 @@ namespace ReliefCenetersApp.Tests
                 app.StandardInput.Close();
                 string output = app.StandardOutput.ReadToEnd();
                 app.WaitForExit();
+                Assert.True(app.ExitCode == 0, "exit code " + app.ExitCode + "\n" + output);
                 return output;
             }
         }

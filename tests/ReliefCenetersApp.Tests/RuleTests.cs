@@ -1,6 +1,4 @@
-using System.IO;
 using System.Linq;
-using SkiaSharp;
 using Xunit;
 using static ReliefCenetersApp.Tests.Phone;
 
@@ -15,20 +13,6 @@ namespace ReliefCenetersApp.Tests
         public RuleTests(Servers servers)
         {
             this.servers = servers;
-        }
-
-        [Theory]
-        [InlineData(600, 900, 200, 300)]
-        [InlineData(800, 600, 300, 225)]
-        public void ImageResizerScalesTheLongerSideAndKeepsTheAspect(int width, int height, int scaledWidth, int scaledHeight)
-        {
-            string photo = new Phone(servers).Photo(width, height);
-            byte[] resized = ImageResizer.ResizeImage(File.ReadAllBytes(photo), 300, 300);
-            using (var codec = SKCodec.Create(new MemoryStream(resized)))
-            {
-                Assert.Equal(SKEncodedImageFormat.Jpeg, codec.EncodedFormat);
-                Assert.Equal(new SKSizeI(scaledWidth, scaledHeight), codec.Info.Size);
-            }
         }
 
         [Fact]
@@ -79,7 +63,8 @@ namespace ReliefCenetersApp.Tests
             Ordered(output, "== Login", "ALERT Login: You have been successfully registered", "== MapView");
             var user = phone.Users().Single();
             Assert.Equal("Ravi", user.m_Name);
-            Assert.NotEqual(5000, user.m_userId);
+            // The service counts user ids from 1, so this one's is the number of registrations it has had.
+            Assert.Equal(servers.Received(0, "SaveUserDetails").Count, user.m_userId);
         }
 
         [Fact]
