@@ -59,6 +59,7 @@ namespace Xamarin.Forms.Maps
         public ObservableCollection<Pin> Pins { get; } = new ObservableCollection<Pin>();
         public bool IsShowingUser { get; set; }
         public MapType MapType { get; set; }
+
         /// <summary>No map is drawn, so there is no region to move to.</summary>
         public void MoveToRegion(MapSpan mapSpan)
         {
