@@ -87,8 +87,8 @@ namespace ReliefCenetersApp.Droid
             {
                 return;
             }
-            // True after an earlier denial. The dialog explains before asking again; Cancel only
-            // shows a toast, so no App is loaded.
+            // True after an earlier denial. The dialog explains before asking again; Cancel shows
+            // a toast and loads the App without the permissions.
             if (this.ShouldShowRequestPermissionRationale(Manifest.Permission.AccessFineLocation))
             {
                 AlertDialog.Builder alert = new AlertDialog.Builder(this);
@@ -102,6 +102,7 @@ namespace ReliefCenetersApp.Droid
                 alert.SetNegativeButton("Cancel", (senderAlert, args) =>
                 {
                     Toast.MakeText(this, "Cancelled!", ToastLength.Short).Show();
+                    LoadApplication(new App());
                 });
 
                 Dialog dialog = alert.Create();
@@ -112,12 +113,13 @@ namespace ReliefCenetersApp.Droid
                 RequestPermissions(PermissionsGroupLocation, RequestLocationId);
         }
         /// <summary>
-        /// Loads the App when exactly three results arrive, matching the three entries in
-        /// PermissionsGroupLocation. The count decides, not the grant values.
+        /// Loads the App when the answer to this activity's own request arrives, with three
+        /// results matching the three entries in PermissionsGroupLocation. The count decides, not
+        /// the grant values.
         /// </summary>
         public override async void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Android.Content.PM.Permission[] grantResults)
         {
-            if (grantResults.Length == 3)
+            if (requestCode == RequestLocationId && grantResults.Length == 3)
             {
                 LoadApplication(new App());
             }

@@ -81,14 +81,14 @@ namespace ReliefCenetersApp.Droid
 
         /// <summary>
         /// The bool is the task's IsCompleted value when the method returns, not the user's answer.
-        /// The three-entry group makes MainActivity load the App again once the user answers.
+        /// Request code 1 keeps MainActivity from loading the App again once the user answers.
         /// </summary>
         public async Task<bool> SetLocationPermissionAsync()
         {
             MainActivity activity = Forms.Context as MainActivity;
             return Task.Run(() =>
                 {
-                    ActivityCompat.RequestPermissions(activity, PermissionsGroupLocationMobile, 0);
+                    ActivityCompat.RequestPermissions(activity, PermissionsGroupLocationMobile, 1);
                 }).IsCompleted;
         }
 

@@ -34,7 +34,7 @@ namespace ReliefCenetersApp.Droid
             request.KeepAlive = true;
             request.UseBinary = true;
             request.Method = WebRequestMethods.Ftp.UploadFile;
-            var fileStream = File.OpenRead(picture);
+            using var fileStream = File.OpenRead(picture);
             byte[] imagedata = ReadFully(fileStream);
             byte[] resizeImageArray = ImageResizer.ResizeImage(imagedata, 300.0f, 300.0f);
             MemoryStream resizeImageStream = new MemoryStream(resizeImageArray);
@@ -43,7 +43,7 @@ namespace ReliefCenetersApp.Droid
             fileStream.Read(bytes, 0, bytes.Length);
             fileStream.Close();
 
-            var requestStream = request.GetRequestStream();
+            using var requestStream = request.GetRequestStream();
 
             requestStream.Write(resizeImageArray, 0, resizeImageArray.Length);
             requestStream.Close();
@@ -74,7 +74,7 @@ namespace ReliefCenetersApp.Droid
             request.KeepAlive = true;
             request.UseBinary = true;
             request.Method = WebRequestMethods.Ftp.UploadFile;
-            var fileStream = File.OpenRead(picture);
+            using var fileStream = File.OpenRead(picture);
             byte[] imagedata = ReadFully(fileStream);
             byte[] resizeImageArray = ImageResizer.ResizeImage(imagedata, 300.0f, 300.0f);
             MemoryStream resizeImageStream = new MemoryStream(resizeImageArray);
@@ -83,7 +83,7 @@ namespace ReliefCenetersApp.Droid
             fileStream.Read(bytes, 0, bytes.Length);
             fileStream.Close();
 
-            var requestStream = request.GetRequestStream();
+            using var requestStream = request.GetRequestStream();
 
             requestStream.Write(resizeImageArray, 0, resizeImageArray.Length);
             requestStream.Close();
@@ -114,7 +114,7 @@ namespace ReliefCenetersApp.Droid
             request.KeepAlive = true;
             request.UseBinary = true;
             request.Method = WebRequestMethods.Ftp.UploadFile;
-            var fileStream = File.OpenRead(picture);
+            using var fileStream = File.OpenRead(picture);
             byte[] imagedata = ReadFully(fileStream);
             byte[] resizeImageArray = ImageResizer.ResizeImage(imagedata, 300.0f, 300.0f);
             MemoryStream resizeImageStream = new MemoryStream(resizeImageArray);
@@ -123,7 +123,7 @@ namespace ReliefCenetersApp.Droid
             fileStream.Read(bytes, 0, bytes.Length);
             fileStream.Close();
 
-            var requestStream = request.GetRequestStream();
+            using var requestStream = request.GetRequestStream();
 
             requestStream.Write(resizeImageArray, 0, resizeImageArray.Length);
             requestStream.Close();
