@@ -54,6 +54,9 @@ namespace ReliefCenetersApp
                 // Quality 100 keeps full JPEG quality, so the size saving comes from the scaling
                 // only.
                 resizedImage.Compress(Bitmap.CompressFormat.Jpeg, 100, ms);
+                // The pixels are released once the JPEG is written.
+                originalImage.Recycle();
+                resizedImage.Recycle();
                 return ms.ToArray();
             }
         }

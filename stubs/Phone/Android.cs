@@ -363,6 +363,12 @@ namespace Android.Graphics
             return true;
         }
 
+        /// <summary>Frees the pixels; a second call does nothing.</summary>
+        public void Recycle()
+        {
+            bitmap.Dispose();
+        }
+
         public sealed class CompressFormat
         {
             public static readonly CompressFormat Jpeg = new CompressFormat(SKEncodedImageFormat.Jpeg);

@@ -61,13 +61,14 @@ namespace Rg.Plugins.Popup.Services
             return Task.CompletedTask;
         }
 
-        /// <summary>Removing a page that is no longer on the stack does nothing.</summary>
+        /// <summary>Removing a page that is not on the stack throws, as the library does.</summary>
         public Task RemovePageAsync(PopupPage page, bool animate = true)
         {
-            if (popupStack.Remove(page))
+            if (!popupStack.Remove(page))
             {
-                Changed?.Invoke(page, EventArgs.Empty);
+                throw new InvalidOperationException("The page has not been pushed yet or has been removed already");
             }
+            Changed?.Invoke(page, EventArgs.Empty);
             return Task.CompletedTask;
         }
     }

@@ -31,8 +31,10 @@ namespace ReliefCenetersApp.Tests
         {
             var phone = new Phone(servers, "PHONE_NUMBER", "9847012345");
             int mark = servers.LogCount;
-            string output = phone.Run("Allow", "type txtname Asha Menon", "tap btnlogin", "OK", "OK");
-            Ordered(output, "txtphn Entry: \"9847012345\"", "ALERT Login: You have been successfully registered", "== MapView");
+            string output = phone.Run("Allow", "type txtname Asha Menon", "tap btnlogin", "OK", "OK", "pin 0", "tap imgbtncall", "location off", "back",
+                "tap imgbtncancel");
+            Ordered(output, "txtphn Entry: \"9847012345\"", "ALERT Login: You have been successfully registered", "== MapView", "> back",
+                "> tap imgbtncancel", "== MapView");
             var sent = servers.Received(mark, "SaveUserDetails").Single();
             Assert.Equal("Asha Menon", (string)sent["name"]);
             Assert.Equal("9847012345", (string)sent["mobile"]);
@@ -59,7 +61,7 @@ namespace ReliefCenetersApp.Tests
         [Fact]
         public void CentreDetailsCallRouteAndClose()
         {
-            string output = new Phone(servers).WithUser(11).Run("Allow", "pin 0", "tap imgbtncall", "back", "tap imgbtnroute", "back", "tap imgbtncancel");
+            string output = new Phone(servers, "LANG", "de_DE.UTF-8").WithUser(11).Run("Allow", "pin 0", "tap imgbtncall", "back", "tap imgbtnroute", "back", "tap imgbtncancel");
             Ordered(output, "== PopupMapDetailsView", "lblname Label: \"Ernakulam Town Hall\"", "lbladdr Label: \"Town Hall Road, Ernakulam\"",
                 "lblphn Label: \"04842371234\"", "OPEN tel:04842371234", "OPEN http://maps.google.com/maps?saddr=9.9312,76.2673&daddr=9.9816,76.2999",
                 "> tap imgbtncancel", "== MapView");

@@ -225,13 +225,17 @@ namespace ReliefCenetersApp.Tests
         }
     }
 
-    /// <summary>A web service that answers every request with "[]": no records, and no id.</summary>
-    public sealed class EmptyService : IDisposable
+    /// <summary>
+    /// A web service that answers each call with the body the test gives for it ("[]": no records,
+    /// and no id), with an error status for null, or drops the connection for Drop.
+    /// </summary>
+    public sealed class StubService : IDisposable
     {
+        public const string Drop = "(drop)";
         readonly HttpListener listener = new HttpListener();
         public readonly string Url = "http://127.0.0.1:" + Servers.FreePort() + "/api/ReliefCenter/";
 
-        public EmptyService()
+        public StubService(Func<string, string> answer)
         {
             listener.Prefixes.Add(Url);
             listener.Start();
@@ -248,7 +252,17 @@ namespace ReliefCenetersApp.Tests
                     {
                         return;
                     }
-                    byte[] body = Encoding.UTF8.GetBytes("[]");
+                    string text = answer(context.Request.Url.Segments.Last());
+                    if (text == Drop)
+                    {
+                        // A body cut short: the client's read fails.
+                        context.Response.ContentLength64 = 10;
+                        context.Response.OutputStream.Write(new byte[1], 0, 1);
+                        context.Response.Abort();
+                        continue;
+                    }
+                    context.Response.StatusCode = text == null ? 500 : 200;
+                    byte[] body = Encoding.UTF8.GetBytes(text ?? "");
                     context.Response.OutputStream.Write(body, 0, body.Length);
                     context.Response.Close();
                 }

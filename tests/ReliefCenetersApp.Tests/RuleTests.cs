@@ -31,7 +31,7 @@ namespace ReliefCenetersApp.Tests
         {
             Ordered(new Phone(servers, "PHONE_NETWORK", "off").Run("Allow", "type txtname Ravi", "type txtphn 9847000001", "tap btnlogin", "OK", "screen"),
                 "ALERT Login failed: Please enter correct login details and try again!", "> OK", "== Login");
-            using (var empty = new EmptyService())
+            using (var empty = new StubService(call => "[]"))
             {
                 var phone = new Phone(servers, "RELIEF_SERVICE_URL", empty.Url);
                 Ordered(phone.Run("Allow", "type txtname Ravi", "type txtphn 9847000001", "tap btnlogin", "OK", "screen"),
@@ -52,6 +52,47 @@ namespace ReliefCenetersApp.Tests
             var change = servers.Received(mark, "ChangeUserDetails").Single();
             Assert.Equal("10.5", (string)change["lat"]);
             Assert.Equal("76.2", (string)change["lon"]);
+        }
+
+        [Fact]
+        public void RegisteringWithoutAFixOrAFailedUpdateSaysSoAndOpensTheMap()
+        {
+            Ordered(new Phone(servers, "PHONE_LOCATION", "off").Run("Allow", "location on 10.5 76.2", "type txtname Meera", "type txtphn 9847000005",
+                "tap btnlogin", "OK", "OK"), "ALERT Login: Sorry we couldn’t get your location.", "> OK", "== MapView");
+            using (var service = new StubService(call => call == "SaveUserDetails" ? "1" : call == "ChangeUserDetails" ? StubService.Drop : "[]"))
+            {
+                string output = new Phone(servers, "PHONE_LOCATION", "off", "RELIEF_SERVICE_URL", service.Url).Run("Allow", "type txtname Meera",
+                    "type txtphn 9847000006", "tap btnlogin", "OK", "location on 10.5 76.2", "back", "OK", "OK");
+                Ordered(output, "> back", "ALERT Login: Sorry we couldn’t get your location.", "== MapView");
+                Assert.DoesNotContain("successfully updated", output);
+            }
+        }
+
+        [Fact]
+        public void FailedSavesSayNothingSavedAndCanBeRetried()
+        {
+            var answers = new System.Collections.Generic.Dictionary<string, string>
+            {
+                ["SaveHelpDetails"] = "5", ["ChangeHelpDetails"] = null, ["SaveSafeUserDetails"] = "6", ["ChangeSafeDetails"] = "0", ["SaveReliefCenter"] = null,
+                ["GetStateList"] = "[{\"stateId\":18,\"stateName\":\"Kerala\"}]", ["DistrictList"] = "[{\"districtId\":2,\"districtName\":\"Ernakulam\",\"stateId\":18}]",
+            };
+            using (var service = new StubService(call => answers.TryGetValue(call, out string answer) ? answer : "[]"))
+            {
+                var phone = new Phone(servers, "RELIEF_SERVICE_URL", service.Url).WithUser(23);
+                string photo = phone.Photo(400, 300);
+                string output = phone.Run("Allow", "tap btnhelp", "OK", "tap imgclick", "Allow", "tap imgclick", "Camera", photo, "tap imgbtnsave", "Yes",
+                    "tap imgbtnsave", "Yes", "screen", "back", "tap btnsafe", "OK", "tap imgbtnsave", "Yes", "tap imgbtnsave", "Yes", "screen", "back",
+                    "tap btnrc", "pick districtpicker 1", "type txtname Camp C", "type txtc1 0484", "tap imgclick", "Camera", photo,
+                    "tap imgbtnsave", "Yes", "tap imgbtnsave", "Yes", "screen");
+                Ordered(output, "> screen", "== HelpSaveView", "> screen", "== SafeSaveView", "> screen", "== AddReliefCenterView");
+                Assert.DoesNotContain("Help Request Sent", output);
+                Assert.DoesNotContain("Marked Safe", output);
+                output = new Phone(servers, "RELIEF_SERVICE_URL", service.Url, "RELIEF_FTP_URL", "ftp://127.0.0.1:" + Servers.FreePort() + "/").WithUser(24)
+                    .Run("Allow", "tap btnrc", "pick districtpicker 1", "type txtname Camp D", "type txtc1 0484", "tap imgclick", "Allow", "tap imgclick",
+                    "Gallery", photo, "tap imgbtnsave", "Yes", "OK", "screen", "back", "tap btnhelp", "OK", "tap imgclick", "Gallery", photo, "tap imgbtnsave", "Yes", "OK");
+                Ordered(output, "ALERT Alert!: This action could not be performed now.", "> screen", "== AddReliefCenterView",
+                    "ALERT Alert!: This action could not be performed now.", "== HelpSaveView");
+            }
         }
 
         [Fact]
@@ -89,14 +130,13 @@ namespace ReliefCenetersApp.Tests
             Ordered(output, "== Login", "txtphn Entry: \"\"", "ALERT Login: You have been successfully registered");
             Assert.Equal("0", (string)servers.Received(mark, "SaveUserDetails").Single()["IMEIno"]);
             output = phone.Run("Cancel");
-            Ordered(output, "DIALOG Permissions Needed: The application need special permissions to continue", "TOAST Cancelled!");
-            Assert.DoesNotContain("== MapView", output);
+            Ordered(output, "DIALOG Permissions Needed: The application need special permissions to continue", "TOAST Cancelled!", "== MapView");
         }
 
         [Fact]
         public void HelplinesShowNoRecordWhenEmptyAndAlertOffline()
         {
-            using (var empty = new EmptyService())
+            using (var empty = new StubService(call => "[]"))
             {
                 string output = new Phone(servers, "RELIEF_SERVICE_URL", empty.Url).WithUser(21).Run("Allow", "tap btnhelpline", "tap btnreshresh", "screen");
                 Ordered(output, "== HelplineView", "custListView ListView: 0 rows (hidden)", "lblrecord Label: \"No record found.\"\n",

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Net.Http;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,6 +14,7 @@ using Plugin.Geolocator;
 using Plugin.Geolocator.Abstractions;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Extensions;
+using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.Maps;
@@ -319,6 +321,7 @@ namespace ReliefCenetersApp.View
                             }
                             catch (Exception ex)
                             {
+                                await DisplayAlert("Alert!", "This action could not be performed now.Please try again.", "OK");
                                 return;
                             }
                         }
@@ -328,6 +331,8 @@ namespace ReliefCenetersApp.View
             }
             catch (Exception ex)
             {
+                Isclicked = 0;
+                await DisplayAlert("Alert!", "This action could not be performed now.Please try again.", "OK");
             }
         }
         /// <summary>
@@ -349,9 +354,9 @@ namespace ReliefCenetersApp.View
         private async void TapImagesave_Tapped(object sender, EventArgs e)
         {
             Isclicked = 0;
+            LoadingPopupPage loadingPage = new LoadingPopupPage();
             try
             {
-                LoadingPopupPage loadingPage = new LoadingPopupPage();
                 if (Isclicked == 0)
                 {
                     Isclicked = Isclicked + 1;
@@ -370,6 +375,7 @@ namespace ReliefCenetersApp.View
                                     if (answer)
                                     {
                                         await Navigation.PushPopupAsync(loadingPage, true);
+                                        string pickedPath = Proffilepath;
                                         // "Null" is the marker meaning no photo. SaveData forwards
                                         // it unchanged as the image path.
                                         if (Proffilepath == "")
@@ -382,7 +388,7 @@ namespace ReliefCenetersApp.View
                                             // timestamp name. Camera shots reuse the name given
                                             // when the photo was taken. In both cases Proffilepath
                                             // is replaced by the bare file name before SaveData
-                                            // runs.
+                                            // runs, and set back if the save fails.
                                             if (getActionName == "Gallery")
                                             {
                                                 string Photofile = "";
@@ -410,6 +416,7 @@ namespace ReliefCenetersApp.View
                                         }
                                         else
                                         {
+                                            Proffilepath = pickedPath;
                                             Isclicked = 0;
                                         }
                                     }
@@ -442,13 +449,21 @@ namespace ReliefCenetersApp.View
                         await DisplayAlert("Alert!", "Please enter relief center name.", "OK");
                     }
                 }
-                // This runs on every path, including validation failures where the popup was never
-                // pushed.
-                await Navigation.RemovePopupPageAsync(loadingPage);
+                // Closes the popup on the paths that pushed it and have not yet closed it.
+                if (PopupNavigation.Instance.PopupStack.Contains(loadingPage))
+                {
+                    await Navigation.RemovePopupPageAsync(loadingPage);
+                }
             }
             catch (Exception ex)
             {
+                // The photo upload failed, for example with the network down.
                 Isclicked = 0;
+                if (PopupNavigation.Instance.PopupStack.Contains(loadingPage))
+                {
+                    await Navigation.RemovePopupPageAsync(loadingPage);
+                }
+                await DisplayAlert("Alert!", "This action could not be performed now.Please try again.", "OK");
             }
         }
 
@@ -473,14 +488,15 @@ namespace ReliefCenetersApp.View
             Isclicked = 0;
         }
         /// <summary>
-        /// On a null position or any exception, this calls itself again with no delay or limit.
-        /// Every call subscribes PositionChanged once more.
+        /// On a null position or any exception, this calls itself again, three times at most.
+        /// PositionChanged stays subscribed once.
         /// </summary>
-        public async void GetLocation()
+        public async void GetLocation(int tries = 0)
         {
             try
             {
                 var locator = CrossGeolocator.Current;
+                locator.PositionChanged -= Locator_PositionChanged;
                 locator.PositionChanged += Locator_PositionChanged;
                 // Desired accuracy is in metres.
                 locator.DesiredAccuracy = 50;
@@ -488,16 +504,22 @@ namespace ReliefCenetersApp.View
 
                 if (position == null)
                 {
-                    GetLocation();
+                    if (tries < 3)
+                    {
+                        GetLocation(tries + 1);
+                    }
                     return;
                 }
 
-                currentLat = position.Latitude.ToString();
-                currentLong = position.Longitude.ToString();
+                currentLat = position.Latitude.ToString(CultureInfo.InvariantCulture);
+                currentLong = position.Longitude.ToString(CultureInfo.InvariantCulture);
             }
             catch (Exception ex)
             {
-                GetLocation();
+                if (tries < 3)
+                {
+                    GetLocation(tries + 1);
+                }
             }
         }
 
@@ -510,8 +532,8 @@ namespace ReliefCenetersApp.View
             var position = e.Position;
             if (position != null)
             {
-                currentLat = position.Latitude.ToString();
-                currentLong = position.Longitude.ToString();
+                currentLat = position.Latitude.ToString(CultureInfo.InvariantCulture);
+                currentLong = position.Longitude.ToString(CultureInfo.InvariantCulture);
             }
         }
 
@@ -626,14 +648,13 @@ namespace ReliefCenetersApp.View
                 }
                 if (chkconnection == "Connected")
                 {
-                    HttpClient service = new HttpClient();
+                    using HttpClient service = new HttpClient();
                     // Unlike the list loaders, this client gives up after 10 seconds. The
                     // resulting exception lands in the catch and returns 0.
                     service.Timeout = TimeSpan.FromSeconds(10);
                     var jsonContent = JsonConvert.SerializeObject(saveReliefCenterModel);
                     var httpContent = new StringContent(jsonContent, Encoding.UTF8, "application/json");
-                    // .Result blocks the calling thread until the post completes.
-                    HttpResponseMessage response = service.PostAsync(serviceURI, httpContent).Result;
+                    HttpResponseMessage response = await service.PostAsync(serviceURI, httpContent);
                     if (response.IsSuccessStatusCode)
                     {
                         int returnVal = 0;
@@ -641,7 +662,7 @@ namespace ReliefCenetersApp.View
                         {
                             // The response body must be a bare integer, the new shelter id.
                             // Anything else throws, and the catch then returns 0.
-                            returnVal = Convert.ToInt32(content.ReadAsStringAsync().Result);
+                            returnVal = Convert.ToInt32(await content.ReadAsStringAsync());
                             IsBusy = false;
 
                             Id = returnVal;
@@ -743,6 +764,7 @@ namespace ReliefCenetersApp.View
             finally
             {
                 IsBusy = false;
+                client.Dispose();
             }
         }
 
@@ -808,6 +830,7 @@ namespace ReliefCenetersApp.View
             finally
             {
                 IsBusy = false;
+                client.Dispose();
             }
         }
 

@@ -11,6 +11,7 @@ using Plugin.Media.Abstractions;
 using ReliefCenetersApp.Interface;
 using ReliefCenetersApp.Model;
 using Rg.Plugins.Popup.Extensions;
+using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using Xamarin.Forms.Xaml;
@@ -63,7 +64,7 @@ namespace ReliefCenetersApp.View
         /// <summary>
         /// Tapping save runs only while isclicked is 0, so repeated taps during the confirm dialog
         /// or upload start no second request. Every outcome that returns to this screen resets it
-        /// to 0.
+        /// to 0, and a failed save keeps the photo's path for the next try.
         /// </summary>
         private async void TapImageSave_Tapped(object sender, EventArgs e)
         {
@@ -83,24 +84,34 @@ namespace ReliefCenetersApp.View
 
                 if (result == true)
                 {
-                    // No photo was attached, so the literal text "Null" is sent as the image name
-                    // in place of a file name.
-                    if (Proffilepath == "")
+                    string pickedPath = Proffilepath;
+                    int sucess = 0;
+                    try
                     {
-                        Proffilepath = "Null";
+                        // No photo was attached, so the literal text "Null" is sent as the image
+                        // name in place of a file name.
+                        if (Proffilepath == "")
+                        {
+                            Proffilepath = "Null";
+                        }
+                        else if (getActionName == "Gallery")
+                        {                      
+                            var imagePath = DateTime.Now.ToString("yyyyMMddHHmmss") + ".png";
+                            DependencyService.Get<ISendPicture>().sendhelpImageCamera(Proffilepath, imagePath);
+                            Proffilepath = imagePath;
+                        }
+                        else
+                        {
+                            DependencyService.Get<ISendPicture>().sendhelpImageCamera(Proffilepath, cameraimageName);
+                            Proffilepath = cameraimageName;                        
+                        }
+                        sucess = await UpdateHelp();
                     }
-                    else if (getActionName == "Gallery")
-                    {                      
-                        var imagePath = DateTime.Now.ToString("yyyyMMddHHmmss") + ".png";
-                        DependencyService.Get<ISendPicture>().sendhelpImageCamera(Proffilepath, imagePath);
-                        Proffilepath = imagePath;
-                    }
-                    else
+                    catch (Exception)
                     {
-                        DependencyService.Get<ISendPicture>().sendhelpImageCamera(Proffilepath, cameraimageName);
-                        Proffilepath = cameraimageName;                        
+                        // The photo upload failed, for example with the network down.
+                        await DisplayAlert("Alert!", "This action could not be performed now.Please try again.", "OK");
                     }
-                    int sucess = await UpdateHelp();
                     if(sucess > 0)
                     {
                         isclicked = 0;
@@ -111,6 +122,7 @@ namespace ReliefCenetersApp.View
                     }
                     else
                     {
+                        Proffilepath = pickedPath;
                         isclicked = 0;
                     }                   
                 }
@@ -119,9 +131,11 @@ namespace ReliefCenetersApp.View
                     isclicked = 0;
                 }
             }
-            // Runs on every path, including when the tap was ignored because a save was already in
-            // progress.
-            await Navigation.RemovePopupPageAsync(loadingPage);
+            // Closes the popup on the paths that pushed it and have not yet closed it.
+            if (PopupNavigation.Instance.PopupStack.Contains(loadingPage))
+            {
+                await Navigation.RemovePopupPageAsync(loadingPage);
+            }
         }
 
         /// <summary>
@@ -173,7 +187,8 @@ namespace ReliefCenetersApp.View
                         // media file is disposed inside the callback once its bytes are read.
                         imgrc.Source = ImageSource.FromStream(() =>
                         {
-                            var stream = new MemoryStream(ImageResizer.ResizeImage(ReadFully(file.GetStream()), 300, 300));
+                            using var fileStream = file.GetStream();
+                            var stream = new MemoryStream(ImageResizer.ResizeImage(ReadFully(fileStream), 300, 300));
                             file.Dispose();
                             return stream;
                         });
@@ -207,7 +222,8 @@ namespace ReliefCenetersApp.View
                             imgrc.Source = ImageSource.FromFile(Proffilepath);
                             imgrc.Source = ImageSource.FromStream(() =>
                             {
-                                var stream = new MemoryStream(ImageResizer.ResizeImage(ReadFully(file.GetStream()), 300, 300));
+                                using var fileStream = file.GetStream();
+                                var stream = new MemoryStream(ImageResizer.ResizeImage(ReadFully(fileStream), 300, 300));
                                 file.Dispose();
                                 return stream;
                             });
@@ -216,6 +232,7 @@ namespace ReliefCenetersApp.View
                         }
                         catch (Exception ex)
                         {
+                            await DisplayAlert("Alert!", "This action could not be performed now.Please try again.", "OK");
                             return;
                         }
 
@@ -224,7 +241,7 @@ namespace ReliefCenetersApp.View
             }
             catch (Exception ex)
             {
-
+                await DisplayAlert("Alert!", "This action could not be performed now.Please try again.", "OK");
             }
         }
 
@@ -246,9 +263,9 @@ namespace ReliefCenetersApp.View
             }
         }
         /// <summary>
-        /// Posts location, head count, user id and image name to ChangeHelpDetails. Returns 1 when
-        /// the post completes, whatever its status code, and returns 3 after showing an alert if
-        /// anything throws, including the 10 second timeout.
+        /// Posts location, head count, user id and image name to ChangeHelpDetails. Returns the
+        /// service's reply (1 when the request was updated), 0 on an error status, and 0 after
+        /// showing an alert if anything throws, including the 10 second timeout.
         /// </summary>
         public async Task<int> UpdateHelp()
         {
@@ -276,25 +293,26 @@ namespace ReliefCenetersApp.View
             asset.userId = helpId.ToString();
             asset.members = txtname.Text;
             asset.imagepath = Userproff;
-            HttpClient hc = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
+            using HttpClient hc = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
             string url = srf.ServiceURL + "ChangeHelpDetails";
             try
             {
                 var content = new StringContent(JsonConvert.SerializeObject(asset), Encoding.UTF8, "application/json");
-                HttpResponseMessage response = hc.PostAsync(url, content).Result;
+                using HttpResponseMessage response = await hc.PostAsync(url, content);
                 if (response.IsSuccessStatusCode)
                 {
                     using (HttpContent readresult = response.Content)
                     {
-                        var results = Convert.ToInt32(readresult.ReadAsStringAsync().Result);
+                        var results = Convert.ToInt32(await readresult.ReadAsStringAsync());
+                        return results;
                     }
                 }
-                return 1;
+                return 0;
             }
             catch (Exception ex)
             {
                 await DisplayAlert("Alert!", "This action could not be performed now.Please try again.", "OK");
-                return 3;
+                return 0;
             }
         }
         /// <summary>

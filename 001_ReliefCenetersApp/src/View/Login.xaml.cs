@@ -7,6 +7,7 @@ using ReliefCenetersApp.Interface;
 using ReliefCenetersApp.Model;
 using Rg.Plugins.Popup.Extensions;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -91,7 +92,7 @@ namespace ReliefCenetersApp.View
                 // handler are the only places that replace it.
                 if (this.currentLat != "Null")
                 {
-                    if (await this.UpdateUserAsync() > 0)
+                    if (await this.UpdateUserAsync() == 1)
                     {
                         await this.DisplayAlert("Login", "Your location has been successfully updated.  Please take care and be safe.", "OK");
                         NavigationPage mainPage = new NavigationPage(new MapView(this.currentLat, this.currentLong));
@@ -181,6 +182,13 @@ namespace ReliefCenetersApp.View
                                 Xamarin.Forms.Application.Current.MainPage = mainpage;
                             }
                         }
+                        else
+                        {
+                            // Location is on but no fix has come yet.
+                            await this.DisplayAlert("Login", "Sorry we couldn’t get your location. You will be contacted soon. However you can continue to use the app. Please take care and be safe.", "OK");
+                            NavigationPage mainpage = new NavigationPage(new MapView());
+                            Xamarin.Forms.Application.Current.MainPage = mainpage;
+                        }
                     }
                 }
                 else
@@ -224,7 +232,7 @@ namespace ReliefCenetersApp.View
                     return 0;
                 }
                 base.IsBusy = true;
-                HttpClient httpClient = new HttpClient
+                using HttpClient httpClient = new HttpClient
                 {
                     Timeout = TimeSpan.FromSeconds(10.0)
                 };
@@ -232,7 +240,7 @@ namespace ReliefCenetersApp.View
                 try
                 {
                     StringContent content = new StringContent(JsonConvert.SerializeObject(saveUserModel), Encoding.UTF8, "application/json");
-                    HttpResponseMessage httpResponseMessage = httpClient.PostAsync(requestUri, content).Result;
+                    using HttpResponseMessage httpResponseMessage = await httpClient.PostAsync(requestUri, content);
                     if (httpResponseMessage.IsSuccessStatusCode)
                     {
                         int num;
@@ -240,7 +248,7 @@ namespace ReliefCenetersApp.View
                         {
                             // The response body is expected to be a bare integer user id; a
                             // non-numeric body throws here and the method returns 2.
-                            num = Convert.ToInt32(httpContent.ReadAsStringAsync().Result);
+                            num = Convert.ToInt32(await httpContent.ReadAsStringAsync());
                         }
                         // Keeping the new id in tempuserId means later taps skip SaveUserAsync,
                         // and the next Appearing takes the location-update path.
@@ -297,7 +305,7 @@ namespace ReliefCenetersApp.View
                     lon = this.currentLong,
                     userId = Login.userObj.m_userId.ToString()
                 };
-                HttpClient httpClient = new HttpClient
+                using HttpClient httpClient = new HttpClient
                 {
                     Timeout = TimeSpan.FromSeconds(10.0)
                 };
@@ -305,7 +313,7 @@ namespace ReliefCenetersApp.View
                 try
                 {
                     StringContent content = new StringContent(JsonConvert.SerializeObject(updateUser), Encoding.UTF8, "application/json");
-                    HttpResponseMessage httpResponseMessage = httpClient.PostAsync(requestUri, content).Result;
+                    using HttpResponseMessage httpResponseMessage = await httpClient.PostAsync(requestUri, content);
                     if (httpResponseMessage.IsSuccessStatusCode)
                     {
                         using (HttpContent httpContent = httpResponseMessage.Content)
@@ -337,8 +345,9 @@ namespace ReliefCenetersApp.View
                 if (locatorobj.IsGeolocationEnabled)
                 {
                     // The handler keeps currentLat and currentLong updated whenever the plugin
-                    // raises PositionChanged. It is added on every call, so repeated Appearing
-                    // events add it again.
+                    // raises PositionChanged. It is removed first, so repeated Appearing events
+                    // keep one.
+                    locatorobj.PositionChanged -= new EventHandler<PositionEventArgs>(this.Locator_PositionChanged);
                     locatorobj.PositionChanged += new EventHandler<PositionEventArgs>(this.Locator_PositionChanged);
                     locatorobj.DesiredAccuracy = 50.0;
                     // Waits at most 5 seconds for a fix at the requested 50 m accuracy. A timeout
@@ -349,10 +358,10 @@ namespace ReliefCenetersApp.View
                         await this.DisplayAlert("Location", "Check Location Service is on.", "OK");
                         return 0;
                     }
-                    // Coordinates are stored as culture-formatted strings, which are sent as-is to
-                    // the service and MapView.
-                    this.currentLat = position.Latitude.ToString();
-                    this.currentLong = position.Longitude.ToString();
+                    // Coordinates are stored as invariant strings, which are sent as-is to the
+                    // service and MapView.
+                    this.currentLat = position.Latitude.ToString(CultureInfo.InvariantCulture);
+                    this.currentLong = position.Longitude.ToString(CultureInfo.InvariantCulture);
                     return 1;
                 }
                 return 0;
@@ -368,8 +377,8 @@ namespace ReliefCenetersApp.View
             Plugin.Geolocator.Abstractions.Position position = e.Position;
             if (position != null)
             {
-                this.currentLat = position.Latitude.ToString();
-                this.currentLong = position.Longitude.ToString();
+                this.currentLat = position.Latitude.ToString(CultureInfo.InvariantCulture);
+                this.currentLong = position.Longitude.ToString(CultureInfo.InvariantCulture);
             }
         }
 

@@ -6,6 +6,7 @@ using ReliefCenetersApp.Model;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
@@ -150,6 +151,7 @@ namespace ReliefCenetersApp.View
 
                         if (lst.Count > 0)
                         {
+                            MyMap.Pins.Clear();
                             foreach (MapModel mapType in lst) {
                                 // The service may send the text "Null" inside phone numbers. It is
                                 // removed so the pin shows an empty or partial number.
@@ -181,7 +183,7 @@ namespace ReliefCenetersApp.View
                         }
                         else     if (currentLat != "Null")
                         {
-                            var position = new Position(Convert.ToDouble(currentLat), Convert.ToDouble(currentLong));
+                            var position = new Position(Convert.ToDouble(currentLat, CultureInfo.InvariantCulture), Convert.ToDouble(currentLong, CultureInfo.InvariantCulture));
                             MyMap.MoveToRegion(MapSpan.FromCenterAndRadius(position, Xamarin.Forms.Maps.Distance.FromMiles(5)));
                             MyMap.MapType = MapType.Street;
                         }
@@ -190,7 +192,7 @@ namespace ReliefCenetersApp.View
                     {
                         if (currentLat != "Null")
                         {
-                            var position = new Position(Convert.ToDouble(currentLat), Convert.ToDouble(currentLong));
+                            var position = new Position(Convert.ToDouble(currentLat, CultureInfo.InvariantCulture), Convert.ToDouble(currentLong, CultureInfo.InvariantCulture));
                             MyMap.MoveToRegion(MapSpan.FromCenterAndRadius(position, Xamarin.Forms.Maps.Distance.FromMiles(5)));
                             MyMap.MapType = MapType.Street;
                         }
@@ -200,7 +202,7 @@ namespace ReliefCenetersApp.View
                 {
                     if (currentLat != "Null")
                     {
-                        var position = new Position(Convert.ToDouble(currentLat), Convert.ToDouble(currentLong));
+                        var position = new Position(Convert.ToDouble(currentLat, CultureInfo.InvariantCulture), Convert.ToDouble(currentLong, CultureInfo.InvariantCulture));
                         MyMap.MoveToRegion(MapSpan.FromCenterAndRadius(position, Xamarin.Forms.Maps.Distance.FromMiles(5)));
                         MyMap.MapType = MapType.Street;
 
@@ -313,8 +315,9 @@ namespace ReliefCenetersApp.View
 
         private async void TapImagehelp_Tapped(object sender, EventArgs e)
         {
-            // This handler also disables btnsafe, not btnhelp, while the help request runs.
-            btnsafe.IsEnabled = false;
+            // The button is disabled during the request so repeated taps do not post several Help
+            // records.
+            btnhelp.IsEnabled = false;
             IsBusy = true;
             LoadingPopupPage loadingPage = new LoadingPopupPage();
             await Navigation.PushPopupAsync(loadingPage, true);
@@ -343,7 +346,7 @@ namespace ReliefCenetersApp.View
                 
             }
 
-            btnsafe.IsEnabled = true;
+            btnhelp.IsEnabled = true;
             IsBusy = false;
         }
 
@@ -371,6 +374,7 @@ namespace ReliefCenetersApp.View
                    
                     if (lst.Count > 0)
                     {
+                        MyMap.Pins.Clear();
                         foreach (MapModel mapType in lst) {
 
                             var a = mapType.phn.Replace("Null", "");
@@ -400,7 +404,7 @@ namespace ReliefCenetersApp.View
                     {
                         if (currentLat != "Null")
                         {
-                            var position = new Position(Convert.ToDouble(currentLat), Convert.ToDouble(currentLong));
+                            var position = new Position(Convert.ToDouble(currentLat, CultureInfo.InvariantCulture), Convert.ToDouble(currentLong, CultureInfo.InvariantCulture));
                             MyMap.MoveToRegion(MapSpan.FromCenterAndRadius(position, Xamarin.Forms.Maps.Distance.FromMiles(5)));
                             MyMap.MapType = MapType.Street;
                         }
@@ -410,7 +414,7 @@ namespace ReliefCenetersApp.View
                 {
                     if (currentLat != "Null")
                     {
-                        var position = new Position(Convert.ToDouble(currentLat), Convert.ToDouble(currentLong));
+                        var position = new Position(Convert.ToDouble(currentLat, CultureInfo.InvariantCulture), Convert.ToDouble(currentLong, CultureInfo.InvariantCulture));
                         MyMap.MoveToRegion(MapSpan.FromCenterAndRadius(position, Xamarin.Forms.Maps.Distance.FromMiles(5)));
                         MyMap.MapType = MapType.Street;
                     }
@@ -420,7 +424,7 @@ namespace ReliefCenetersApp.View
             {
                 if (currentLat != "Null")
                 {
-                    var position = new Position(Convert.ToDouble(currentLat), Convert.ToDouble(currentLong));
+                    var position = new Position(Convert.ToDouble(currentLat, CultureInfo.InvariantCulture), Convert.ToDouble(currentLong, CultureInfo.InvariantCulture));
                     MyMap.MoveToRegion(MapSpan.FromCenterAndRadius(position, Xamarin.Forms.Maps.Distance.FromMiles(5)));
                     MyMap.MapType = MapType.Street;
                    
@@ -473,12 +477,12 @@ namespace ReliefCenetersApp.View
         /// </summary>
         public async Task<int> GetReliefCenters()
         {
-            // The position goes into the query string exactly as stored, so "Null" or a
-            // culture-formatted number reaches the service when there is no fix.
+            // The position goes into the query string exactly as stored, so "Null" reaches the
+            // service when there is no fix.
             string url = srf.ServiceURL + "GetReliefCentersList?lat="+currentLat+"&lon="+currentLong+"&userId="+Login.userObj.m_userId;
             try
             {
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
                 // Responses larger than 256000 bytes make the read throw, which ends in the error
                 // alert.
                 httpClient.MaxResponseContentBufferSize = 256000;
@@ -512,13 +516,12 @@ namespace ReliefCenetersApp.View
             string url = srf.ServiceURL + "GetBannerPath?lat=" + currentLat + "&lon=" + currentLong + "&userId=" + Login.userObj.m_userId;
             try
             {
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
                 httpClient.MaxResponseContentBufferSize = 256000;
 
                 var uri = new Uri(url);
-                // The call blocks on .Result inside an async method. Any failure ends in the same
-                // error alert as GetReliefCenters.
-                HttpResponseMessage response = httpClient.GetAsync(uri).Result;
+                // Any failure ends in the same error alert as GetReliefCenters.
+                HttpResponseMessage response = await httpClient.GetAsync(uri);
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -526,7 +529,7 @@ namespace ReliefCenetersApp.View
                     using (HttpContent content = response.Content)
                     {
                         var ms = content.ReadAsStringAsync();
-                        imgpath = ms.Result;
+                        imgpath = await ms;
                         bannerfooter.Source = imgpath;
 
                     }
@@ -543,7 +546,7 @@ namespace ReliefCenetersApp.View
         /// <summary>
         /// Always returns 1. Success shows only through currentLat no longer being "Null".
         /// </summary>
-        public async Task<int> GetLocation()
+        public async Task<int> GetLocation(int tries = 0)
         {
             try
             {
@@ -551,8 +554,9 @@ namespace ReliefCenetersApp.View
                 if (locator.IsGeolocationEnabled)
                 {
 
-                    // The handler is added on every call, and it keeps overwriting the position
-                    // after this method returns.
+                    // The handler is added once, and it keeps overwriting the position after this
+                    // method returns.
+                    locator.PositionChanged -= Locator_PositionChanged;
                     locator.PositionChanged += Locator_PositionChanged;
 
                     // Accuracy is asked for in metres, and the fix waits at most 10 seconds.
@@ -579,21 +583,24 @@ namespace ReliefCenetersApp.View
                         return 1;
                     }
 
-                    currentLat = position.Latitude.ToString();
-                    currentLong = position.Longitude.ToString();
+                    currentLat = position.Latitude.ToString(CultureInfo.InvariantCulture);
+                    currentLong = position.Longitude.ToString(CultureInfo.InvariantCulture);
                 }
-                else
+                else if (tries < 3)
                 {
                     // When geolocation is off, or when an exception occurs after the alert below,
-                    // the method calls itself again. It only returns once a fix or a null result
-                    // is reached.
-                    await GetLocation();
+                    // the method calls itself again, three times at most. It returns once a fix, a
+                    // null result or the last try is reached.
+                    await GetLocation(tries + 1);
                 }
             }
             catch (Exception e)
             {
                 await DisplayAlert("Location", "Check Location Service is on.", "OK");
-                await GetLocation();
+                if (tries < 3)
+                {
+                    await GetLocation(tries + 1);
+                }
             }
 
             return 1;
@@ -605,8 +612,8 @@ namespace ReliefCenetersApp.View
 
             if (position != null)
             {
-                currentLat = position.Latitude.ToString();
-                currentLong = position.Longitude.ToString();
+                currentLat = position.Latitude.ToString(CultureInfo.InvariantCulture);
+                currentLong = position.Longitude.ToString(CultureInfo.InvariantCulture);
             }
 
         }
@@ -676,16 +683,16 @@ namespace ReliefCenetersApp.View
             string url = srf.ServiceURL + "SaveHelpDetails";
             try
             {
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
                 var content = new StringContent(JsonConvert.SerializeObject(latLonModel), Encoding.UTF8, "application/json");
 
-                HttpResponseMessage response = httpClient.PostAsync(url, content).Result;
+                HttpResponseMessage response = await httpClient.PostAsync(url, content);
 
                 if (response.IsSuccessStatusCode)
                 {
                     using (HttpContent content1 = response.Content)
                     {
-                        i = Convert.ToInt32(content1.ReadAsStringAsync().Result);
+                        i = Convert.ToInt32(await content1.ReadAsStringAsync());
                         helpId = i;
                         return i;
                     }
@@ -736,16 +743,16 @@ namespace ReliefCenetersApp.View
             string url = srf.ServiceURL + "SaveSafeUserDetails";
             try
             {
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
                 var content = new StringContent(JsonConvert.SerializeObject(latLonModel), Encoding.UTF8, "application/json");
 
-                HttpResponseMessage response = httpClient.PostAsync(url, content).Result;
+                HttpResponseMessage response = await httpClient.PostAsync(url, content);
 
                 if (response.IsSuccessStatusCode)
                 {
                     using (HttpContent content1 = response.Content)
                     {
-                        i = Convert.ToInt32(content1.ReadAsStringAsync().Result);
+                        i = Convert.ToInt32(await content1.ReadAsStringAsync());
                         safeId = i;
                         return i;
                     }

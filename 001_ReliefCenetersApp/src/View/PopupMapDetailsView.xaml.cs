@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using ReliefCenetersApp.Model;
 using Rg.Plugins.Popup.Extensions;
@@ -49,8 +50,8 @@ namespace ReliefCenetersApp.View
             if (mapModel_.lat != 0 && mapModel_.lon != 0)
             {
                 // The current position goes in as the strings the caller passed. The centre's
-                // doubles are formatted with the current culture.
-                Device.OpenUri(new System.Uri(String.Format("http://maps.google.com/maps?saddr={0},{1}&daddr={2},{3}", currentLat_, currentLong_, mapModel_.lat, mapModel_.lon)));
+                // doubles are formatted with the invariant culture.
+                Device.OpenUri(new System.Uri(String.Format(CultureInfo.InvariantCulture, "http://maps.google.com/maps?saddr={0},{1}&daddr={2},{3}", currentLat_, currentLong_, mapModel_.lat, mapModel_.lon)));
             }
         }
         private void TapImagecall_Tapped(object sender, EventArgs e)

@@ -79,33 +79,44 @@ namespace ReliefCenetersApp.View
                 var result = await UserDialogs.Instance.ConfirmAsync(new ConfirmConfig() { Title = "Save", Message = "Do you want to Save?", OkText = "Yes", CancelText = "No" });
                 if (result)
                 {
-                    // With no picture chosen, the path becomes the text "Null". Updatesafe splits
-                    // that on '/' and sends "Null" as the image name.
-                    if (Proffilepath == "")
+                    string pickedPath = Proffilepath;
+                    int saved = 0;
+                    try
                     {
-                        Proffilepath = "Null";
-                    }
-                    else
-                    {
-                        if (getActionName == "Gallery")
+                        // With no picture chosen, the path becomes the text "Null". Updatesafe
+                        // splits that on '/' and sends "Null" as the image name.
+                        if (Proffilepath == "")
                         {
-                            // Gallery files keep their own names, so the upload gets a timestamp
-                            // name such as yyyyMMddHHmmss.png.
-                            string RandomGalleryName = DateTime.Now.ToString("yyyyMMddHHmmss") + ".png";
-                            DependencyService.Get<Interface.ISendPicture>().sendsafeImageCamera(Proffilepath, RandomGalleryName);
-                            // After the upload the path holds only the file name. Updatesafe's
-                            // split on '/' then returns the name unchanged.
-                            Proffilepath = RandomGalleryName;
+                            Proffilepath = "Null";
                         }
                         else
                         {
-                         DependencyService.Get<Interface.ISendPicture>().sendsafeImageCamera(Proffilepath, cameraimageName);
-                            Proffilepath = cameraimageName;
+                            if (getActionName == "Gallery")
+                            {
+                                // Gallery files keep their own names, so the upload gets a
+                                // timestamp name such as yyyyMMddHHmmss.png.
+                                string RandomGalleryName = DateTime.Now.ToString("yyyyMMddHHmmss") + ".png";
+                                DependencyService.Get<Interface.ISendPicture>().sendsafeImageCamera(Proffilepath, RandomGalleryName);
+                                // After the upload the path holds only the file name. Updatesafe's
+                                // split on '/' then returns the name unchanged.
+                                Proffilepath = RandomGalleryName;
+                            }
+                            else
+                            {
+                             DependencyService.Get<Interface.ISendPicture>().sendsafeImageCamera(Proffilepath, cameraimageName);
+                                Proffilepath = cameraimageName;
+                            }
                         }
+                        saved = await Updatesafe();
                     }
-                    // Any value above 0 counts as saved. Updatesafe gives 1 when the post finishes
-                    // without an exception and 0 after its error alert.
-                    if(await Updatesafe()>0)
+                    catch (Exception)
+                    {
+                        // The photo upload failed, for example with the network down.
+                        await DisplayAlert("Alert!", "This action could not be performed now.Please try again.", "OK");
+                    }
+                    // Any value above 0 counts as saved. Updatesafe gives the service's reply, which
+                    // is 0 when nothing was updated, and 0 after its error alert.
+                    if(saved>0)
                     {
                         // Resetting the flag lets the user tap save again after a failed or
                         // declined attempt.
@@ -117,6 +128,8 @@ namespace ReliefCenetersApp.View
                     }
                     else
                     {
+                        // The path of the photo is kept for the next try.
+                        Proffilepath = pickedPath;
                         isclicked = 0;
                     }
                 }
@@ -125,9 +138,11 @@ namespace ReliefCenetersApp.View
                     isclicked = 0;
                 }
             }
-            // This runs on every path, including the skipped one when isclicked was already set,
-            // so the loading popup is closed.
-            await Navigation.RemovePopupPageAsync(loadingPage, true);
+            // The loading popup is closed on the paths that pushed it and have not yet closed it.
+            if (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Contains(loadingPage))
+            {
+                await Navigation.RemovePopupPageAsync(loadingPage, true);
+            }
         }
 
         void HelpSaveView_Appearing(object sender, System.EventArgs e)
@@ -143,7 +158,7 @@ namespace ReliefCenetersApp.View
             {
                 isclicked = isclicked + 1;
                 // The preview gets the current path. Before a picture is picked this is an empty
-                // string, and after a save it is "Null" or a bare file name.
+                // string.
                 Navigation.PushModalAsync(new ImageView(Proffilepath));
             }
         }
@@ -173,7 +188,8 @@ namespace ReliefCenetersApp.View
                     imgrc.Source = ImageSource.FromStream(() =>
                     {
                         /* App will crash if image size is more than the screen size*/
-                        byte[] newimagesrc = ImageResizer.ResizeImage(ReadFully(file.GetStream()), 300f, 300f);
+                        using var fileStream = file.GetStream();
+                        byte[] newimagesrc = ImageResizer.ResizeImage(ReadFully(fileStream), 300f, 300f);
                         var stream = new MemoryStream(newimagesrc);
                         file.Dispose();
                         return stream;
@@ -213,7 +229,8 @@ namespace ReliefCenetersApp.View
                         imgrc.Source = ImageSource.FromStream(() =>
                         {
                             /* App will crash if image size is more than the screen size*/
-                            byte[] newimagesrc = ImageResizer.ResizeImage(ReadFully(file.GetStream()), 300f, 300f);
+                            using var fileStream = file.GetStream();
+                            byte[] newimagesrc = ImageResizer.ResizeImage(ReadFully(fileStream), 300f, 300f);
                             var stream = new MemoryStream(newimagesrc);
                             file.Dispose();
                             return stream;
@@ -222,12 +239,14 @@ namespace ReliefCenetersApp.View
                     catch (Exception ex)
                     {
                         string val = ex.Message;
+                        await DisplayAlert("Alert!", "This action could not be performed now.Please try again.", "OK");
                     }
                 }
             }
             catch (Exception ex)
             {
                 string val = ex.Message;
+                await DisplayAlert("Alert!", "This action could not be performed now.Please try again.", "OK");
             }
         }
 
@@ -279,7 +298,7 @@ namespace ReliefCenetersApp.View
             sln.members = txtname.Text;
             sln.imagepath = cameraimageName;
 
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             // A request that takes longer than 10 seconds throws. The catch below then shows the
             // retry alert and returns 0.
             client.Timeout = TimeSpan.FromSeconds(10);
@@ -287,19 +306,18 @@ namespace ReliefCenetersApp.View
             try
             {
                 var content = new StringContent(JsonConvert.SerializeObject(sln), System.Text.Encoding.UTF8, "application/json");
-                // Blocks on the post's result, so network errors reach the catch directly rather
-                // than wrapped in the task.
-                HttpResponseMessage response = client.PostAsync(serviceURL, content).Result;
+                // Network errors reach the catch below.
+                using HttpResponseMessage response = await client.PostAsync(serviceURL, content);
                 if (response.IsSuccessStatusCode)
                 {
                     using (HttpContent content1 = response.Content)
                     {
                         // The body must be an integer string, or the conversion throws and the
                         // catch shows the alert.
-                        result = Convert.ToInt32(content1.ReadAsStringAsync().Result);
+                        result = Convert.ToInt32(await content1.ReadAsStringAsync());
                     }
                 }
-                return 1;
+                return result;
             }
 
             catch (Exception ex)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -134,14 +135,14 @@ namespace ReliefCenetersApp.ViewModel
             {
 
 
-                String url = srf.ServiceURL+ "GetHelpLineList?lat=" + lat + "&lon=" + lon + "&userId="+Login.userObj.m_userId;
+                String url = srf.ServiceURL+ "GetHelpLineList?lat=" + lat.ToString(CultureInfo.InvariantCulture) + "&lon=" + lon.ToString(CultureInfo.InvariantCulture) + "&userId="+Login.userObj.m_userId;
                 try
                 {
 
                     // A response larger than 256000 bytes makes GetAsync throw, which ends in
                     // return code 3.
-                    var httpClient = new HttpClient { MaxResponseContentBufferSize = 256000 };
-                    var content = await httpClient.GetAsync(url);
+                    using var httpClient = new HttpClient { MaxResponseContentBufferSize = 256000 };
+                    using var content = await httpClient.GetAsync(url);
                     // The status code is not checked, so any response body is parsed as a list.
                     var result = JsonConvert.DeserializeObject<List<helplineModel>>(await content.Content.ReadAsStringAsync());
                     if (custListView != null)
