@@ -39,7 +39,7 @@ namespace Xamarin.Forms
         /// <summary>The app's own files, under .local/share/ReliefCenetersApp in the home folder.</summary>
         class IsolatedStorage : IIsolatedStorageFile
         {
-            static readonly string root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ReliefCenetersApp");
+            static readonly string root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "ReliefCenetersApp");
 
             public Task CreateDirectoryAsync(string path)
             {
