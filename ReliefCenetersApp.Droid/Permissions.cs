@@ -20,7 +20,7 @@ namespace ReliefCenetersApp.Droid
           /// Four entries, so answering this request does not meet MainActivity's three-result
           /// check.
           /// </summary>
-          readonly string[] PermissionsGroupLocation =
+          readonly string[] PermissionsGroupCamera =
             {
                 Android.Manifest.Permission.Camera,
                 Android.Manifest.Permission.Flashlight,
@@ -38,7 +38,7 @@ namespace ReliefCenetersApp.Droid
         /// Below API 23, this always returns true. Otherwise it returns true only when camera
         /// permission is granted.
         /// </summary>
-        public bool GetCameraPermissionAsync()
+        public bool GetCameraPermission()
         {
             if ((int)Build.VERSION.SdkInt < 23)
             {
@@ -61,11 +61,11 @@ namespace ReliefCenetersApp.Droid
             MainActivity activity = Forms.Context as MainActivity;
             return Task.Run(() =>
             {
-                ActivityCompat.RequestPermissions(activity, PermissionsGroupLocation, 0);
+                ActivityCompat.RequestPermissions(activity, PermissionsGroupCamera, 0);
             });
         }
 
-        public bool GetLocationPermissionAsync()
+        public bool GetLocationPermission()
         {
             if ((int)Build.VERSION.SdkInt < 23)
             {

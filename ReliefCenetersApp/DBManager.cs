@@ -51,8 +51,8 @@ namespace ReliefCenetersApp
         {
             lock (locker)
             {
-                var favorites = database.Query<UserInfoModel>("SELECT * FROM [UserInfoModel] where m_userId=?", item.m_userId);
-                if (favorites.Count() > 0)
+                var users = database.Query<UserInfoModel>("SELECT * FROM [UserInfoModel] where m_userId=?", item.m_userId);
+                if (users.Count() > 0)
                 {
                     return database.Update(item);
                 }
@@ -89,10 +89,10 @@ namespace ReliefCenetersApp
         {
             lock (locker)
             {
-                var UserInfoModel = database.Query<UserInfoModel>("SELECT * FROM [UserInfoModel] WHERE [loginStatus] = 1");
-                if (UserInfoModel.Count() > 0)
+                var users = database.Query<UserInfoModel>("SELECT * FROM [UserInfoModel] WHERE [loginStatus] = 1");
+                if (users.Count() > 0)
                 {
-                    return UserInfoModel.ToList().ElementAt(0);
+                    return users.ToList().ElementAt(0);
                 }
 
                 return null;

@@ -3,14 +3,13 @@ using System.Threading.Tasks;
 namespace ReliefCenetersApp.Interface
 {
     /// <summary>
-    /// GetCameraPermissionAsync and GetLocationPermissionAsync return bool, not a Task, despite
-    /// their names.
+    /// Platform checks (Get) and requests (Set) for the camera and location permissions.
     /// </summary>
     public interface IPermissions
     {
-        bool GetCameraPermissionAsync();
+        bool GetCameraPermission();
         Task SetCameraPermissionAsync();
-        bool GetLocationPermissionAsync();
+        bool GetLocationPermission();
         Task<bool> SetLocationPermissionAsync();
     }
 }

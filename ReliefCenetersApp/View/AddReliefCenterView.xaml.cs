@@ -39,7 +39,7 @@ namespace ReliefCenetersApp.View
         string deviceinfo = "";
         string phn = "";
         string cameraimageName = "";
-        string Proffilepath = "";
+        string photoPath = "";
         List<string> stateIdCollection = new List<string>();
         private int state;
         private string stateName = "";
@@ -49,7 +49,7 @@ namespace ReliefCenetersApp.View
         private string districtName = "";
         private int districtIndex;
         private int Isclicked;
-        string getActionName = "";
+        string actionName = "";
         UserInfoModel userInfoModel = new UserInfoModel();
         public AddReliefCenterView()
         {
@@ -169,17 +169,17 @@ namespace ReliefCenetersApp.View
                 }
                 else
                 {
-                    string category = "";
-                    category = districtpicker.Items[selectedIndex];
+                    string selectedName = "";
+                    selectedName = districtpicker.Items[selectedIndex];
                     // districtIdCollection runs parallel to the picker items, index for index.
                     // Slot 0 holds the "*" placeholder, so a real selection at index n maps to id
                     // n.
-                    string categoryId = districtIdCollection.ElementAt(selectedIndex);
-                    if (categoryId != "*")
+                    string selectedId = districtIdCollection.ElementAt(selectedIndex);
+                    if (selectedId != "*")
                     {
-                        district = Convert.ToInt32(categoryId);
+                        district = Convert.ToInt32(selectedId);
                         districtIndex = selectedIndex;
-                        districtName = category;
+                        districtName = selectedName;
                     }
                 }
             }
@@ -205,16 +205,16 @@ namespace ReliefCenetersApp.View
                 }
                 else
                 {
-                    string category = "";
-                    category = statepicker.Items[selectedIndex];
+                    string selectedName = "";
+                    selectedName = statepicker.Items[selectedIndex];
                     // stateIdCollection matches statepicker.Items index for index. The "*" entry
                     // at slot 0 belongs to the placeholder row.
-                    string categoryId = stateIdCollection.ElementAt(selectedIndex);
-                    if (categoryId != "*")
+                    string selectedId = stateIdCollection.ElementAt(selectedIndex);
+                    if (selectedId != "*")
                     {
-                        state = Convert.ToInt32(categoryId);
+                        state = Convert.ToInt32(selectedId);
                         stateIndex = selectedIndex;
-                        stateName = category;
+                        stateName = selectedName;
                     }
                     // Districts are reloaded only after the state field is updated, because
                     // BindDropdowndistrict filters on that field.
@@ -235,9 +235,9 @@ namespace ReliefCenetersApp.View
                 // With Isclicked at 0, this evaluates to 1. The value only guards against a second
                 // tap opening another viewer.
                 Isclicked = Isclicked + Isclicked + 1;
-                if (Proffilepath != "")
+                if (photoPath != "")
                 {
-                    Navigation.PushModalAsync(new ImageView(Proffilepath));
+                    Navigation.PushModalAsync(new ImageView(photoPath));
                 }
             }
         }
@@ -246,7 +246,7 @@ namespace ReliefCenetersApp.View
             Isclicked = 0;
             try
             {
-                if (!DependencyService.Get<IPermissions>().GetCameraPermissionAsync())
+                if (!DependencyService.Get<IPermissions>().GetCameraPermission())
                 {
                     await DependencyService.Get<IPermissions>().SetCameraPermissionAsync();
                     return;
@@ -259,7 +259,7 @@ namespace ReliefCenetersApp.View
                         string action = await DisplayActionSheet("Select Image From", "Cancel", null, "Gallery", "Camera");
                         if (action == "Gallery")
                         {
-                            getActionName = "Gallery";
+                            actionName = "Gallery";
                             await CrossMedia.Current.Initialize();
                             var file = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions
                             {
@@ -267,7 +267,7 @@ namespace ReliefCenetersApp.View
                             });
                             if (file == null)
                                 return;
-                            Proffilepath = file.Path;
+                            photoPath = file.Path;
                             // The stream is opened lazily when the image loads. The media file is
                             // disposed as soon as its stream has been handed over, and the stream
                             // itself stays open for the image.
@@ -282,7 +282,7 @@ namespace ReliefCenetersApp.View
                         {
                             try
                             {
-                                getActionName = "Camera";
+                                actionName = "Camera";
                                 await CrossMedia.Current.Initialize();
 
                                 if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
@@ -304,12 +304,12 @@ namespace ReliefCenetersApp.View
                                     return;
                                 else
                                 {
-                                    Proffilepath = file.Path.ToString();
+                                    photoPath = file.Path.ToString();
                                     // Keeps only the part after the last '/'. The save handler
                                     // sends this name for camera photos.
-                                    cameraimageName = Proffilepath.Split('/').Last();
+                                    cameraimageName = photoPath.Split('/').Last();
                                     imgrc.Source = null;
-                                    imgrc.Source = ImageSource.FromFile(Proffilepath);
+                                    imgrc.Source = ImageSource.FromFile(photoPath);
                                     imgrc.Source = ImageSource.FromStream(() =>
                                     {
                                         var stream = file.GetStream();
@@ -375,31 +375,31 @@ namespace ReliefCenetersApp.View
                                     if (answer)
                                     {
                                         await Navigation.PushPopupAsync(loadingPage, true);
-                                        string pickedPath = Proffilepath;
+                                        string pickedPath = photoPath;
                                         // "Null" is the marker meaning no photo. SaveData forwards
                                         // it unchanged as the image path.
-                                        if (Proffilepath == "")
+                                        if (photoPath == "")
                                         {
-                                            Proffilepath = "Null";
+                                            photoPath = "Null";
                                         }
                                         else
                                         {
                                             // Gallery picks are sent under a freshly made
                                             // timestamp name. Camera shots reuse the name given
-                                            // when the photo was taken. In both cases Proffilepath
+                                            // when the photo was taken. In both cases photoPath
                                             // is replaced by the bare file name before SaveData
                                             // runs, and set back if the save fails.
-                                            if (getActionName == "Gallery")
+                                            if (actionName == "Gallery")
                                             {
                                                 string Photofile = "";
                                                 Photofile = DateTime.Now.ToString("yyyyMMddHHmmss") + ".png";
-                                                DependencyService.Get<ISendPicture>().sendImageCamera(Proffilepath, Photofile);
-                                                Proffilepath = Photofile;
+                                                DependencyService.Get<ISendPicture>().sendImageCamera(photoPath, Photofile);
+                                                photoPath = Photofile;
                                             }
                                             else
                                             {
-                                                DependencyService.Get<ISendPicture>().sendImageCamera(Proffilepath, cameraimageName);
-                                                Proffilepath = cameraimageName;
+                                                DependencyService.Get<ISendPicture>().sendImageCamera(photoPath, cameraimageName);
+                                                photoPath = cameraimageName;
                                             }
                                         }
                                         // SaveData returns the id assigned by the service, or 0 on
@@ -416,7 +416,7 @@ namespace ReliefCenetersApp.View
                                         }
                                         else
                                         {
-                                            Proffilepath = pickedPath;
+                                            photoPath = pickedPath;
                                             Isclicked = 0;
                                         }
                                     }
@@ -560,16 +560,16 @@ namespace ReliefCenetersApp.View
                 currentLat = "Null";
                 currentLong = "Null";
             }
-            string photPath = "";
-            if (Proffilepath == "")
+            string photoName = "";
+            if (photoPath == "")
             {
-                photPath = "Null";
+                photoName = "Null";
             }
             else
             {
                 // Keeps only the part after the last '/'. A bare file name passes through
                 // unchanged.
-                photPath = Proffilepath.Split('/').Last();
+                photoName = photoPath.Split('/').Last();
             }
             int Id = 0;
             if (txtaddr.Text == "")
@@ -617,7 +617,7 @@ namespace ReliefCenetersApp.View
             // The timestamp uses local time in the form dd-MM-yyyy HH:mm, with no seconds or
             // offset.
             saveReliefCenterModel.reliefCenterUserTime_Stamp = DateTime.Now.ToString("dd-MM-yyyy HH:mm");
-            saveReliefCenterModel.reliefCenterImage_Path = photPath;
+            saveReliefCenterModel.reliefCenterImage_Path = photoName;
             saveReliefCenterModel.state_Id = state.ToString();
             saveReliefCenterModel.state_Name = stateName;
             saveReliefCenterModel.district_Id = district.ToString();
@@ -718,12 +718,12 @@ namespace ReliefCenetersApp.View
             {
                 var response = await client.GetAsync(serviceURI);
                 var responseStr = await response.Content.ReadAsStringAsync();
-                List<stateModel> routes = JsonConvert.DeserializeObject<List<stateModel>>(responseStr);
-                if (routes != null)
+                List<stateModel> states = JsonConvert.DeserializeObject<List<stateModel>>(responseStr);
+                if (states != null)
                 {
                     // An empty list fills the picker with a single "No records found" row and
                     // still returns 1.
-                    if (routes.Count() != 0 && routes != null)
+                    if (states.Count() != 0 && states != null)
                     {
                         if (statepicker != null)
                         {
@@ -731,7 +731,7 @@ namespace ReliefCenetersApp.View
                             stateIdCollection.Clear();
                             stateIdCollection.Add("*");
                             statepicker.Items.Add("-- Select State --");
-                            foreach (stateModel state in routes)
+                            foreach (stateModel state in states)
                             {
                                 stateIdCollection.Add(state.stateId.ToString());
                                 statepicker.Items.Add(state.stateName);
@@ -785,10 +785,10 @@ namespace ReliefCenetersApp.View
             {
                 var response = await client.GetAsync(serviceURI);
                 var responseStr = await response.Content.ReadAsStringAsync();
-                List<districtModel> routes = JsonConvert.DeserializeObject<List<districtModel>>(responseStr);
-                if (routes != null)
+                List<districtModel> districts = JsonConvert.DeserializeObject<List<districtModel>>(responseStr);
+                if (districts != null)
                 {
-                    if (routes.Count() != 0 && routes != null)
+                    if (districts.Count() != 0 && districts != null)
                     {
                         if (districtpicker != null)
                         {
@@ -798,7 +798,7 @@ namespace ReliefCenetersApp.View
                             districtpicker.Items.Add("-- Select District --");
                             // The service returns districts for every state. Only those whose
                             // stateId equals the selected state id are listed.
-                            foreach (districtModel district in routes.Where(p => p.stateId == state))
+                            foreach (districtModel district in districts.Where(p => p.stateId == state))
                             {
                                 districtIdCollection.Add(district.districtId.ToString());
                                 districtpicker.Items.Add(district.districtName);

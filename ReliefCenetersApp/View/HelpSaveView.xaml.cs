@@ -23,14 +23,14 @@ namespace ReliefCenetersApp.View
     {
         ServiceRefrenceString srf = new ServiceRefrenceString();
         private string cameraimageName = "";
-        private string Proffilepath = "";
+        private string photoPath = "";
         private string currentLat = "";
         private string currentLong = "";
         Geocoder geoCoder;
         private System.Collections.Generic.List<string> statusIdCollection = new System.Collections.Generic.List<string>();
         int status, statusIndex;
         int isclicked;
-        string getActionName = "";
+        string actionName = "";
         int helpId = 0;
         public HelpSaveView(string currlat,string currlon,int SavedId)
         {
@@ -49,16 +49,16 @@ namespace ReliefCenetersApp.View
             tapimagesave.Tapped += TapImageSave_Tapped;
             imgbtnsave.GestureRecognizers.Add(tapimagesave);
 
-            var tapimagecencel = new TapGestureRecognizer();
-            tapimagecencel.Tapped += TapImagecencel_Tapped;
-            imgbtncancel.GestureRecognizers.Add(tapimagecencel);
+            var tapimagecancel = new TapGestureRecognizer();
+            tapimagecancel.Tapped += TapImagecancel_Tapped;
+            imgbtncancel.GestureRecognizers.Add(tapimagecancel);
             this.Appearing += HelpSaveView_Appearing;
         }
 
-        private void TapImagecencel_Tapped(object sender, EventArgs e)
+        private void TapImagecancel_Tapped(object sender, EventArgs e)
         {
-            NavigationPage InstallPage = new NavigationPage(new MapView());
-            App.Current.MainPage = InstallPage;
+            NavigationPage navigationPage = new NavigationPage(new MapView());
+            App.Current.MainPage = navigationPage;
         }
 
         /// <summary>
@@ -84,45 +84,45 @@ namespace ReliefCenetersApp.View
 
                 if (result == true)
                 {
-                    string pickedPath = Proffilepath;
-                    int sucess = 0;
+                    string pickedPath = photoPath;
+                    int success = 0;
                     try
                     {
                         // No photo was attached, so the literal text "Null" is sent as the image
                         // name in place of a file name.
-                        if (Proffilepath == "")
+                        if (photoPath == "")
                         {
-                            Proffilepath = "Null";
+                            photoPath = "Null";
                         }
-                        else if (getActionName == "Gallery")
+                        else if (actionName == "Gallery")
                         {                      
                             var imagePath = DateTime.Now.ToString("yyyyMMddHHmmss") + ".png";
-                            DependencyService.Get<ISendPicture>().sendhelpImageCamera(Proffilepath, imagePath);
-                            Proffilepath = imagePath;
+                            DependencyService.Get<ISendPicture>().sendhelpImageCamera(photoPath, imagePath);
+                            photoPath = imagePath;
                         }
                         else
                         {
-                            DependencyService.Get<ISendPicture>().sendhelpImageCamera(Proffilepath, cameraimageName);
-                            Proffilepath = cameraimageName;                        
+                            DependencyService.Get<ISendPicture>().sendhelpImageCamera(photoPath, cameraimageName);
+                            photoPath = cameraimageName;                        
                         }
-                        sucess = await UpdateHelp();
+                        success = await UpdateHelp();
                     }
                     catch (Exception)
                     {
                         // The photo upload failed, for example with the network down.
                         await DisplayAlert("Alert!", "This action could not be performed now.Please try again.", "OK");
                     }
-                    if(sucess > 0)
+                    if(success > 0)
                     {
                         isclicked = 0;
                         await Navigation.RemovePopupPageAsync(loadingPage);
                         await DisplayAlert("Help Request Sent", "Thank you for updating status.Take care.", "OK");
-                        NavigationPage InstallPage = new NavigationPage(new MapView());
-                        App.Current.MainPage = InstallPage;
+                        NavigationPage navigationPage = new NavigationPage(new MapView());
+                        App.Current.MainPage = navigationPage;
                     }
                     else
                     {
-                        Proffilepath = pickedPath;
+                        photoPath = pickedPath;
                         isclicked = 0;
                     }                   
                 }
@@ -155,7 +155,7 @@ namespace ReliefCenetersApp.View
             if (isclicked == 0)
             {
                 isclicked = isclicked + 1;
-                Navigation.PushModalAsync(new ImageView(Proffilepath));
+                Navigation.PushModalAsync(new ImageView(photoPath));
 
             }
         }
@@ -168,7 +168,7 @@ namespace ReliefCenetersApp.View
                 // If camera permission is missing, this tap only asks for it and shows no picker,
                 // so the user has to tap again afterwards.
                 var permission = DependencyService.Get<IPermissions>();
-                if (!permission.GetCameraPermissionAsync())
+                if (!permission.GetCameraPermission())
                 {
                     await permission.SetCameraPermissionAsync();
                 }
@@ -177,12 +177,12 @@ namespace ReliefCenetersApp.View
                     string action = await DisplayActionSheet("Select Image From", "Cancel", null, "Gallery", "Camera");
                     if (action == "Gallery")
                     {
-                        getActionName = "Gallery";
+                        actionName = "Gallery";
                         await CrossMedia.Current.Initialize();
                         var file = await CrossMedia.Current.PickPhotoAsync();
                         if (file == null)
                             return;
-                        Proffilepath = file.Path;
+                        photoPath = file.Path;
                         // The preview is shrunk to 300x300 from the picked file's stream, and the
                         // media file is disposed inside the callback once its bytes are read.
                         imgrc.Source = ImageSource.FromStream(() =>
@@ -197,7 +197,7 @@ namespace ReliefCenetersApp.View
                     {
                         try
                         {
-                            getActionName = "Camera";
+                            actionName = "Camera";
                             await CrossMedia.Current.Initialize();
                             if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
                             {
@@ -214,12 +214,12 @@ namespace ReliefCenetersApp.View
 
                             if (file == null)
                                 return;
-                            Proffilepath = file.Path.ToString();
+                            photoPath = file.Path.ToString();
                             // Only the file name is kept for the upload. The full path stays in
-                            // Proffilepath for the preview and the zoom view.
-                            cameraimageName = Proffilepath.Split('/').Last();
+                            // photoPath for the preview and the zoom view.
+                            cameraimageName = photoPath.Split('/').Last();
                             imgrc.Source = null;
-                            imgrc.Source = ImageSource.FromFile(Proffilepath);
+                            imgrc.Source = ImageSource.FromFile(photoPath);
                             imgrc.Source = ImageSource.FromStream(() =>
                             {
                                 using var fileStream = file.GetStream();
@@ -269,16 +269,16 @@ namespace ReliefCenetersApp.View
         /// </summary>
         public async Task<int> UpdateHelp()
         {
-            string Userproff = "";
+            string photoName = "";
             // Turns a full path into its last segment, for example "a/b/photo.png" becomes
             // "photo.png". An empty path becomes "Null".
-            if (Proffilepath == "")
+            if (photoPath == "")
             {
-                Userproff = "Null";
+                photoName = "Null";
             }
             else
             {
-                Userproff = Proffilepath.Split('/').Last();
+                photoName = photoPath.Split('/').Last();
             }
             // An empty head count defaults to 1, the person asking, which matches the field's
             // initial value.
@@ -286,18 +286,18 @@ namespace ReliefCenetersApp.View
             {
                 txtname.Text = "1";
             }
-            Update asset = new Update();
-            asset.lat = currentLat;
-            asset.lon = currentLong;
+            Update update = new Update();
+            update.lat = currentLat;
+            update.lon = currentLong;
             // The id passed in when the page was created is sent as the user id.
-            asset.userId = helpId.ToString();
-            asset.members = txtname.Text;
-            asset.imagepath = Userproff;
+            update.userId = helpId.ToString();
+            update.members = txtname.Text;
+            update.imagepath = photoName;
             using HttpClient hc = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
             string url = srf.ServiceURL + "ChangeHelpDetails";
             try
             {
-                var content = new StringContent(JsonConvert.SerializeObject(asset), Encoding.UTF8, "application/json");
+                var content = new StringContent(JsonConvert.SerializeObject(update), Encoding.UTF8, "application/json");
                 using HttpResponseMessage response = await hc.PostAsync(url, content);
                 if (response.IsSuccessStatusCode)
                 {
@@ -321,8 +321,8 @@ namespace ReliefCenetersApp.View
         /// </summary>
         protected override bool OnBackButtonPressed()
         {
-            NavigationPage InstallPage = new NavigationPage(new MapView());
-            App.Current.MainPage = InstallPage;
+            NavigationPage navigationPage = new NavigationPage(new MapView());
+            App.Current.MainPage = navigationPage;
             return true;
         }
     }

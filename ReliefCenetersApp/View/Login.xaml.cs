@@ -199,7 +199,7 @@ namespace ReliefCenetersApp.View
             }
         }
 
-        private async Task<int> SaveUserAsync(string username, string password)
+        private async Task<int> SaveUserAsync(string username, string phone)
         {
             this.deviceinfo = DependencyService.Get<IDeviceInfo>().deviceDetails();
             this.IMEI = this.deviceinfo.Split(new char[] { '/' }).First<string>();

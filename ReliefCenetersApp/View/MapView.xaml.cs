@@ -30,7 +30,7 @@ namespace ReliefCenetersApp.View
         private double lat;
         private double lon;
         private Geocoder geoCoder;
-        private CustomPincs mapPin;
+        private CustomPin mapPin;
         private int safeId;
         private int helpId;
         private int Ispopup;
@@ -96,9 +96,9 @@ namespace ReliefCenetersApp.View
             tapGestureRecognizer3.Tapped += TapImagehl_Tapped;
             btnhelpline.GestureRecognizers.Add(tapGestureRecognizer3);
 
-            // The parameterless constructor wires MapView_Appearing1, which asks the user to turn
-            // location on first.
-            this.Appearing += MapView_Appearing1;
+            // The parameterless constructor wires MapView_AppearingCheckLocation, which asks the user
+            // to turn location on first.
+            this.Appearing += MapView_AppearingCheckLocation;
             this.Disappearing += MapView_Disappearing;
         }
 
@@ -107,7 +107,7 @@ namespace ReliefCenetersApp.View
         /// centres, pins or first-run prompt are loaded until the page appears again. If the user
         /// declines, only the banner is loaded.
         /// </summary>
-        private async void MapView_Appearing1(object sender, EventArgs e)
+        private async void MapView_AppearingCheckLocation(object sender, EventArgs e)
         {
             if(CrossGeolocator.Current.IsGeolocationEnabled == false)
             {
@@ -152,13 +152,13 @@ namespace ReliefCenetersApp.View
                         if (lst.Count > 0)
                         {
                             MyMap.Pins.Clear();
-                            foreach (MapModel mapType in lst) {
+                            foreach (MapModel center in lst) {
                                 // The service may send the text "Null" inside phone numbers. It is
                                 // removed so the pin shows an empty or partial number.
-                                var a = mapType.phn.Replace("Null", "");
-                                mapType.phn = a;
+                                var a = center.phn.Replace("Null", "");
+                                center.phn = a;
 
-                                var position = new Position(mapType.lat, mapType.lon); // Latitude, Longitude
+                                var position = new Position(center.lat, center.lon); // Latitude, Longitude
 
                                 // The map is re-centred on every centre in turn, so it ends up 5
                                 // miles around the last centre in the list.
@@ -167,13 +167,13 @@ namespace ReliefCenetersApp.View
                                 // Address holds the phone number and phone holds the address.
                                 // MapPin_Clicked reads them back the same crossed way, so both
                                 // places must change together.
-                                mapPin = new CustomPincs
+                                mapPin = new CustomPin
                                 {
                                     Type = PinType.Place,
                                     Position = position,
-                                    Label = mapType.name,
-                                    Address = mapType.phn,
-                                    phone = mapType.addr
+                                    Label = center.name,
+                                    Address = center.phn,
+                                    phone = center.addr
                                 };
                                 MyMap.Pins.Add(mapPin);
                                 mapPin.Clicked += MapPin_Clicked;
@@ -351,8 +351,8 @@ namespace ReliefCenetersApp.View
         }
 
         /// <summary>
-        /// Same flow as MapView_Appearing1 without the geolocation check. Keep the two in step when
-        /// changing pin or fallback logic.
+        /// Same flow as MapView_AppearingCheckLocation without the geolocation check. Keep the two in
+        /// step when changing pin or fallback logic.
         /// </summary>
         private async void MapView_Appearing(object sender, EventArgs e)
         {
@@ -375,22 +375,22 @@ namespace ReliefCenetersApp.View
                     if (lst.Count > 0)
                     {
                         MyMap.Pins.Clear();
-                        foreach (MapModel mapType in lst) {
+                        foreach (MapModel center in lst) {
 
-                            var a = mapType.phn.Replace("Null", "");
-                            mapType.phn = a;
+                            var a = center.phn.Replace("Null", "");
+                            center.phn = a;
 
-                            var position = new Position(mapType.lat, mapType.lon); // Latitude, Longitude
+                            var position = new Position(center.lat, center.lon); // Latitude, Longitude
 
                             MyMap.MoveToRegion(MapSpan.FromCenterAndRadius(position, Xamarin.Forms.Maps.Distance.FromMiles(5)));
 
-                            mapPin = new CustomPincs
+                            mapPin = new CustomPin
                             {
                                 Type = PinType.Place,
                                 Position = position,
-                                Label = mapType.name,
-                                Address = mapType.phn,
-                                phone = mapType.addr
+                                Label = center.name,
+                                Address = center.phn,
+                                phone = center.addr
                             };
                             MyMap.Pins.Add(mapPin);
                             mapPin.Clicked += MapPin_Clicked;
@@ -456,16 +456,16 @@ namespace ReliefCenetersApp.View
 
         private async void MapPin_Clicked(object sender, EventArgs e)
         {
-            // The sender is the CustomPincs the handler was attached to in the Appearing handlers.
+            // The sender is the CustomPin the handler was attached to in the Appearing handlers.
             // Its crossed Address and phone fields are mapped back to phn and addr.
-            CustomPincs pins = sender as CustomPincs;
+            CustomPin pin = sender as CustomPin;
 
             MapModel model = new MapModel();
-            model.name = pins.Label;
-            model.addr = pins.phone;
-            model.phn = pins.Address;
-            model.lat = pins.Position.Latitude;
-            model.lon = pins.Position.Longitude;
+            model.name = pin.Label;
+            model.addr = pin.phone;
+            model.phn = pin.Address;
+            model.lat = pin.Position.Latitude;
+            model.lon = pin.Position.Longitude;
 
             await Navigation.PushPopupAsync(new PopupMapDetailsView(model,currentLat,currentLong));
         }
@@ -491,11 +491,11 @@ namespace ReliefCenetersApp.View
                 var response = await httpClient.GetAsync(uri);
                 var json = await response.Content.ReadAsStringAsync();
 
-                var Jobj = JsonConvert.DeserializeObject<List<MapModel>>(json);
+                var centers = JsonConvert.DeserializeObject<List<MapModel>>(json);
 
-                if (Jobj != null)
+                if (centers != null)
                 {
-                    lst = Jobj;
+                    lst = centers;
                 }
 
                 return 1;
@@ -653,46 +653,46 @@ namespace ReliefCenetersApp.View
                 currentLat = "Null";
                 currentLong = "Null";
             }
-            int m_count = 0;
+            int reliefCenterId = 0;
             // When RCID is 0 the user's own id stands in for the relief centre. For example, RCID
             // 0 with userId 42 sends "42" as both createdBy and reliefcenterId, while userId is
             // always "0".
             if (Login.userObj.RCID == 0)
             {
-                m_count = Login.userObj.m_userId;
+                reliefCenterId = Login.userObj.m_userId;
             }
             else
             {
-                m_count = Login.userObj.RCID;
+                reliefCenterId = Login.userObj.RCID;
             }
             int i = 0;
-            SaveHelpModel latLonModel = new SaveHelpModel();
-            latLonModel.name = Login.userObj.m_Name;
-            latLonModel.IMEIno = Login.userObj.deviceIMEI;
-            latLonModel.mobile = Login.userObj.m_userMobileNumber;
-            latLonModel.lat = currentLat;
-            latLonModel.lon = currentLong;
+            SaveHelpModel saveHelpModel = new SaveHelpModel();
+            saveHelpModel.name = Login.userObj.m_Name;
+            saveHelpModel.IMEIno = Login.userObj.deviceIMEI;
+            saveHelpModel.mobile = Login.userObj.m_userMobileNumber;
+            saveHelpModel.lat = currentLat;
+            saveHelpModel.lon = currentLong;
 
             // The timestamp is local device time with minute precision in day-month-year order,
             // for example "dd-MM-yyyy HH:mm". The service must parse that exact pattern.
-            latLonModel.timestamp = DateTime.Now.ToString("dd-MM-yyyy HH:mm");
-            latLonModel.createdBy = m_count.ToString();
-            latLonModel.userId = "0";
-            latLonModel.reliefcenterId = m_count.ToString();
+            saveHelpModel.timestamp = DateTime.Now.ToString("dd-MM-yyyy HH:mm");
+            saveHelpModel.createdBy = reliefCenterId.ToString();
+            saveHelpModel.userId = "0";
+            saveHelpModel.reliefcenterId = reliefCenterId.ToString();
 
             string url = srf.ServiceURL + "SaveHelpDetails";
             try
             {
                 using HttpClient httpClient = new HttpClient();
-                var content = new StringContent(JsonConvert.SerializeObject(latLonModel), Encoding.UTF8, "application/json");
+                var content = new StringContent(JsonConvert.SerializeObject(saveHelpModel), Encoding.UTF8, "application/json");
 
                 HttpResponseMessage response = await httpClient.PostAsync(url, content);
 
                 if (response.IsSuccessStatusCode)
                 {
-                    using (HttpContent content1 = response.Content)
+                    using (HttpContent responseContent = response.Content)
                     {
-                        i = Convert.ToInt32(await content1.ReadAsStringAsync());
+                        i = Convert.ToInt32(await responseContent.ReadAsStringAsync());
                         helpId = i;
                         return i;
                     }
@@ -718,41 +718,41 @@ namespace ReliefCenetersApp.View
                 currentLat = "Null";
                 currentLong = "Null";
             }
-            int m_count = 0;
+            int reliefCenterId = 0;
             if (Login.userObj.RCID == 0)
             {
-                m_count = Login.userObj.m_userId;
+                reliefCenterId = Login.userObj.m_userId;
             }
             else
             {
-                m_count = Login.userObj.RCID;
+                reliefCenterId = Login.userObj.RCID;
             }
             int i = 0;
-            SaveHelpModel latLonModel = new SaveHelpModel();
-            latLonModel.name = Login.userObj.m_Name;
-            latLonModel.IMEIno = Login.userObj.deviceIMEI;
-            latLonModel.mobile = Login.userObj.m_userMobileNumber;
-            latLonModel.lat = currentLat;
-            latLonModel.lon = currentLong;
-            latLonModel.timestamp = DateTime.Now.ToString("dd-MM-yyyy HH:mm");
-            latLonModel.createdBy = m_count.ToString();
-            latLonModel.userId = "0";
-            latLonModel.reliefcenterId = m_count.ToString();
+            SaveHelpModel saveHelpModel = new SaveHelpModel();
+            saveHelpModel.name = Login.userObj.m_Name;
+            saveHelpModel.IMEIno = Login.userObj.deviceIMEI;
+            saveHelpModel.mobile = Login.userObj.m_userMobileNumber;
+            saveHelpModel.lat = currentLat;
+            saveHelpModel.lon = currentLong;
+            saveHelpModel.timestamp = DateTime.Now.ToString("dd-MM-yyyy HH:mm");
+            saveHelpModel.createdBy = reliefCenterId.ToString();
+            saveHelpModel.userId = "0";
+            saveHelpModel.reliefcenterId = reliefCenterId.ToString();
 
 
             string url = srf.ServiceURL + "SaveSafeUserDetails";
             try
             {
                 using HttpClient httpClient = new HttpClient();
-                var content = new StringContent(JsonConvert.SerializeObject(latLonModel), Encoding.UTF8, "application/json");
+                var content = new StringContent(JsonConvert.SerializeObject(saveHelpModel), Encoding.UTF8, "application/json");
 
                 HttpResponseMessage response = await httpClient.PostAsync(url, content);
 
                 if (response.IsSuccessStatusCode)
                 {
-                    using (HttpContent content1 = response.Content)
+                    using (HttpContent responseContent = response.Content)
                     {
-                        i = Convert.ToInt32(await content1.ReadAsStringAsync());
+                        i = Convert.ToInt32(await responseContent.ReadAsStringAsync());
                         safeId = i;
                         return i;
                     }

@@ -25,14 +25,14 @@ namespace ReliefCenetersApp.View
         Geocoder geoCoder;/*To get address based on lat long*/
         private ServiceRefrenceString srf = new ServiceRefrenceString();
         string cameraimageName = "";
-        string Proffilepath = "";
+        string photoPath = "";
         string currentLat = "";
         string currentLong = "";
         int status;
         int statusIndex;
         int isclicked = 0;
         List<string> statusIdCollection = new List<string>();/* List to store status id*/
-        string getActionName = "";/* To get action name(gallery or camera)*/
+        string actionName = "";/* To get action name(gallery or camera)*/
         int safeId;
 
         public SafeSaveView(string currlat, string currlon, int SavedId)
@@ -55,13 +55,13 @@ namespace ReliefCenetersApp.View
             imgbtnsave.GestureRecognizers.Add(TapSafeSave);
 
             var TapSafecancel = new TapGestureRecognizer();
-            TapSafecancel.Tapped += TapImagecencel_Tapped;
+            TapSafecancel.Tapped += TapImagecancel_Tapped;
             imgbtncancel.GestureRecognizers.Add(TapSafecancel);
 
-            Appearing += HelpSaveView_Appearing;
+            Appearing += SafeSaveView_Appearing;
         }
 
-        void TapImagecencel_Tapped(object sender, EventArgs e)
+        void TapImagecancel_Tapped(object sender, EventArgs e)
         {
             NavigationPage p = new NavigationPage(new MapView());
             Xamarin.Forms.Application.Current.MainPage = p;
@@ -79,32 +79,32 @@ namespace ReliefCenetersApp.View
                 var result = await UserDialogs.Instance.ConfirmAsync(new ConfirmConfig() { Title = "Save", Message = "Do you want to Save?", OkText = "Yes", CancelText = "No" });
                 if (result)
                 {
-                    string pickedPath = Proffilepath;
+                    string pickedPath = photoPath;
                     int saved = 0;
                     try
                     {
                         // With no picture chosen, the path becomes the text "Null". Updatesafe
                         // splits that on '/' and sends "Null" as the image name.
-                        if (Proffilepath == "")
+                        if (photoPath == "")
                         {
-                            Proffilepath = "Null";
+                            photoPath = "Null";
                         }
                         else
                         {
-                            if (getActionName == "Gallery")
+                            if (actionName == "Gallery")
                             {
                                 // Gallery files keep their own names, so the upload gets a
                                 // timestamp name such as yyyyMMddHHmmss.png.
                                 string RandomGalleryName = DateTime.Now.ToString("yyyyMMddHHmmss") + ".png";
-                                DependencyService.Get<Interface.ISendPicture>().sendsafeImageCamera(Proffilepath, RandomGalleryName);
+                                DependencyService.Get<Interface.ISendPicture>().sendsafeImageCamera(photoPath, RandomGalleryName);
                                 // After the upload the path holds only the file name. Updatesafe's
                                 // split on '/' then returns the name unchanged.
-                                Proffilepath = RandomGalleryName;
+                                photoPath = RandomGalleryName;
                             }
                             else
                             {
-                             DependencyService.Get<Interface.ISendPicture>().sendsafeImageCamera(Proffilepath, cameraimageName);
-                                Proffilepath = cameraimageName;
+                             DependencyService.Get<Interface.ISendPicture>().sendsafeImageCamera(photoPath, cameraimageName);
+                                photoPath = cameraimageName;
                             }
                         }
                         saved = await Updatesafe();
@@ -129,7 +129,7 @@ namespace ReliefCenetersApp.View
                     else
                     {
                         // The path of the photo is kept for the next try.
-                        Proffilepath = pickedPath;
+                        photoPath = pickedPath;
                         isclicked = 0;
                     }
                 }
@@ -145,7 +145,7 @@ namespace ReliefCenetersApp.View
             }
         }
 
-        void HelpSaveView_Appearing(object sender, System.EventArgs e)
+        void SafeSaveView_Appearing(object sender, System.EventArgs e)
         {
             // The preview tap sets isclicked and opens a modal page. Resetting the flag when this
             // page shows again lets taps work after the preview is closed.
@@ -159,7 +159,7 @@ namespace ReliefCenetersApp.View
                 isclicked = isclicked + 1;
                 // The preview gets the current path. Before a picture is picked this is an empty
                 // string.
-                Navigation.PushModalAsync(new ImageView(Proffilepath));
+                Navigation.PushModalAsync(new ImageView(photoPath));
             }
         }
 
@@ -169,7 +169,7 @@ namespace ReliefCenetersApp.View
             {
                 // Without camera permission, this tap only asks for it and returns. The user has
                 // to tap again to choose a picture.
-                if (!DependencyService.Get<Interface.IPermissions>().GetCameraPermissionAsync())
+                if (!DependencyService.Get<Interface.IPermissions>().GetCameraPermission())
                 {
                     await DependencyService.Get<Interface.IPermissions>().SetCameraPermissionAsync();
                     return;
@@ -177,12 +177,12 @@ namespace ReliefCenetersApp.View
                 var action = await DisplayActionSheet("Select Image From", "Cancel", null, "Gallery", "Camera");
                 if (action == "Gallery")
                 {
-                    getActionName = "Gallery";
+                    actionName = "Gallery";
                     await CrossMedia.Current.Initialize();
                     var file = await CrossMedia.Current.PickPhotoAsync();
                     if (file == null)
                         return;
-                    Proffilepath = file.Path;
+                    photoPath = file.Path;
                     // The stream factory disposes the media file after its first read. The resized
                     // 300 by 300 bytes are held in memory instead.
                     imgrc.Source = ImageSource.FromStream(() =>
@@ -201,7 +201,7 @@ namespace ReliefCenetersApp.View
                 {
                     try
                     {
-                        getActionName = "Camera";
+                        actionName = "Camera";
                         await CrossMedia.Current.Initialize();
 
                         if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
@@ -217,15 +217,15 @@ namespace ReliefCenetersApp.View
                         if (file == null)
                             return;
 
-                        Proffilepath = file.Path.ToString();
+                        photoPath = file.Path.ToString();
                         // The camera file name is the last '/' segment of the stored path. For a
                         // path ending in MServiceTicketing/yyyyMMddHHmmss.png, the name is
                         // yyyyMMddHHmmss.png.
-                        cameraimageName = Proffilepath.Split('/').Last();
+                        cameraimageName = photoPath.Split('/').Last();
                         // The source is set to null first so that setting a new one counts as a
                         // change, even if the same path is used again.
                         imgrc.Source = null;
-                        imgrc.Source = ImageSource.FromFile(Proffilepath);
+                        imgrc.Source = ImageSource.FromFile(photoPath);
                         imgrc.Source = ImageSource.FromStream(() =>
                         {
                             /* App will crash if image size is more than the screen size*/
@@ -270,17 +270,15 @@ namespace ReliefCenetersApp.View
         {
           
             int result = 0;
-            // This local hides the field of the same name. The field that holds the camera name is
-            // not changed here.
-            string cameraimageName = "";
+            string photoName = "";
 
-            if (Proffilepath == "")
+            if (photoPath == "")
             {
-                cameraimageName = "Null";
+                photoName = "Null";
             }
             else
             {
-                cameraimageName = Proffilepath.Split('/').Last();
+                photoName = photoPath.Split('/').Last();
             }
 
             // An empty count is sent as "1", and the entry is updated to show it. Other text is
@@ -290,13 +288,13 @@ namespace ReliefCenetersApp.View
                 txtname.Text = "1";
             }
 
-            ReliefCenetersApp.Model.Update sln = new ReliefCenetersApp.Model.Update();
+            ReliefCenetersApp.Model.Update update = new ReliefCenetersApp.Model.Update();
 
-            sln.lat = currentLat;
-            sln.lon = currentLong;
-            sln.userId = safeId.ToString();
-            sln.members = txtname.Text;
-            sln.imagepath = cameraimageName;
+            update.lat = currentLat;
+            update.lon = currentLong;
+            update.userId = safeId.ToString();
+            update.members = txtname.Text;
+            update.imagepath = photoName;
 
             using HttpClient client = new HttpClient();
             // A request that takes longer than 10 seconds throws. The catch below then shows the
@@ -305,16 +303,16 @@ namespace ReliefCenetersApp.View
             var serviceURL = srf.ServiceURL + "ChangeSafeDetails";
             try
             {
-                var content = new StringContent(JsonConvert.SerializeObject(sln), System.Text.Encoding.UTF8, "application/json");
+                var content = new StringContent(JsonConvert.SerializeObject(update), System.Text.Encoding.UTF8, "application/json");
                 // Network errors reach the catch below.
                 using HttpResponseMessage response = await client.PostAsync(serviceURL, content);
                 if (response.IsSuccessStatusCode)
                 {
-                    using (HttpContent content1 = response.Content)
+                    using (HttpContent responseContent = response.Content)
                     {
                         // The body must be an integer string, or the conversion throws and the
                         // catch shows the alert.
-                        result = Convert.ToInt32(await content1.ReadAsStringAsync());
+                        result = Convert.ToInt32(await responseContent.ReadAsStringAsync());
                     }
                 }
                 return result;

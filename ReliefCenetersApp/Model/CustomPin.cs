@@ -6,7 +6,7 @@ namespace ReliefCenetersApp.Model
     /// Map pin that also carries the centre's phone number, so a pin tap can offer a call without
     /// another lookup.
     /// </summary>
-    public class CustomPincs : Pin
+    public class CustomPin : Pin
     {
         public string phone { get; set; }
     }
