@@ -21,8 +21,6 @@ namespace ReliefCenetersApp.Droid
         {
             try
             {
-                String model = Build.Model;
-                String manufacturer = Build.Manufacturer;
                 
                 TelephonyManager telephonyManager = Application.Context.GetSystemService(Context.TelephonyService) as TelephonyManager;
               

@@ -71,7 +71,7 @@ namespace ReliefCenetersApp.Droid
         /// <returns></returns>
         async System.Threading.Tasks.Task TryToGetPermissions()
         {
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 await GetPermissionsAsync();
                 return;

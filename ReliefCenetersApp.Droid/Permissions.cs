@@ -40,7 +40,7 @@ namespace ReliefCenetersApp.Droid
         /// </summary>
         public bool GetCameraPermission()
         {
-            if ((int)Build.VERSION.SdkInt < 23)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.M)
             {
                 return true;
             }
@@ -67,7 +67,7 @@ namespace ReliefCenetersApp.Droid
 
         public bool GetLocationPermission()
         {
-            if ((int)Build.VERSION.SdkInt < 23)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.M)
             {
                 return true;
             }

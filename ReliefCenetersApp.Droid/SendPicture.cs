@@ -24,8 +24,6 @@ namespace ReliefCenetersApp.Droid
                 filename = name;
             }
            
-            string username = this.username;
-            string password = this.password;
             string path = centerpath + filename;
             var request = (FtpWebRequest)WebRequest.Create(path);
             request.Credentials = new NetworkCredential(username, password);
@@ -37,10 +35,6 @@ namespace ReliefCenetersApp.Droid
             using var fileStream = File.OpenRead(picture);
             byte[] imagedata = ReadFully(fileStream);
             byte[] resizeImageArray = ImageResizer.ResizeImage(imagedata, 300.0f, 300.0f);
-            MemoryStream resizeImageStream = new MemoryStream(resizeImageArray);
-
-            byte[] bytes = new byte[resizeImageStream.Length];
-            fileStream.Read(bytes, 0, bytes.Length);
             fileStream.Close();
 
             using var requestStream = request.GetRequestStream();
@@ -64,8 +58,6 @@ namespace ReliefCenetersApp.Droid
                 filename = name;
             }
 
-            string username = this.username;
-            string password = this.password;
             string path = helppath + filename;
             var request = (FtpWebRequest)WebRequest.Create(path);
             request.Credentials = new NetworkCredential(username, password);
@@ -77,10 +69,6 @@ namespace ReliefCenetersApp.Droid
             using var fileStream = File.OpenRead(picture);
             byte[] imagedata = ReadFully(fileStream);
             byte[] resizeImageArray = ImageResizer.ResizeImage(imagedata, 300.0f, 300.0f);
-            MemoryStream resizeImageStream = new MemoryStream(resizeImageArray);
-
-            byte[] bytes = new byte[resizeImageStream.Length];
-            fileStream.Read(bytes, 0, bytes.Length);
             fileStream.Close();
 
             using var requestStream = request.GetRequestStream();
@@ -104,8 +92,6 @@ namespace ReliefCenetersApp.Droid
                 filename = name;
             }
 
-            string username = this.username;
-            string password = this.password;
             string path = safepath + filename;
             var request = (FtpWebRequest)WebRequest.Create(path);
             request.Credentials = new NetworkCredential(username, password);
@@ -117,10 +103,6 @@ namespace ReliefCenetersApp.Droid
             using var fileStream = File.OpenRead(picture);
             byte[] imagedata = ReadFully(fileStream);
             byte[] resizeImageArray = ImageResizer.ResizeImage(imagedata, 300.0f, 300.0f);
-            MemoryStream resizeImageStream = new MemoryStream(resizeImageArray);
-
-            byte[] bytes = new byte[resizeImageStream.Length];
-            fileStream.Read(bytes, 0, bytes.Length);
             fileStream.Close();
 
             using var requestStream = request.GetRequestStream();

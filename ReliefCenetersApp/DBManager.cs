@@ -92,7 +92,7 @@ namespace ReliefCenetersApp
                 var users = database.Query<UserInfoModel>("SELECT * FROM [UserInfoModel] WHERE [loginStatus] = 1");
                 if (users.Count() > 0)
                 {
-                    return users.ToList().ElementAt(0);
+                    return users[0];
                 }
 
                 return null;

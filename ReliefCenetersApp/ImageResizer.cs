@@ -5,10 +5,6 @@ namespace ReliefCenetersApp
 {
     public static class ImageResizer
     {
-        static ImageResizer()
-        {
-
-        }
         public static byte[] ResizeImage(byte[] imageData, float width, float height)
         {
             return ResizeImageAndroid(imageData, width, height);
@@ -35,14 +31,14 @@ namespace ReliefCenetersApp
                 // Resize to Height
                 scaledHeight = height;
                 // Ratio over 1 shrinks and under 1 enlarges; a zero target size divides by zero.
-                var ratio = (float)sourceHeight / height;
-                scaledWidth = (float)sourceWidth / ratio;
+                var ratio = sourceHeight / height;
+                scaledWidth = sourceWidth / ratio;
             }
             else
             {
                 // Resize to Width
                 scaledWidth = width;
-                var ratio = (float)sourceWidth / width;
+                var ratio = sourceWidth / width;
                 scaledHeight = sourceHeight / ratio;
             }
             // Casting to int truncates, so 749.9 becomes 749.

@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Net.Http;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection.Emit;
 using ReliefCenetersApp.Model;
 using ReliefCenetersApp.Interface;
 using Acr.UserDialogs;
@@ -155,8 +154,7 @@ namespace ReliefCenetersApp.View
 
         private async void Districtpicker_SelectedIndexChanged(object sender, EventArgs e)
         {
-            int selectedIndex = 0;
-            selectedIndex = districtpicker.SelectedIndex;
+            int selectedIndex = districtpicker.SelectedIndex;
             if (selectedIndex != -1)
             {
                 // Index 0 is the placeholder row. District 0 is what the save handler treats as
@@ -169,8 +167,7 @@ namespace ReliefCenetersApp.View
                 }
                 else
                 {
-                    string selectedName = "";
-                    selectedName = districtpicker.Items[selectedIndex];
+                    string selectedName = districtpicker.Items[selectedIndex];
                     // districtIdCollection runs parallel to the picker items, index for index.
                     // Slot 0 holds the "*" placeholder, so a real selection at index n maps to id
                     // n.
@@ -191,8 +188,7 @@ namespace ReliefCenetersApp.View
         }
         private async void Statepicker_SelectedIndexChanged(object sender, EventArgs e)
         {
-            int selectedIndex = 0;
-            selectedIndex = statepicker.SelectedIndex;
+            int selectedIndex = statepicker.SelectedIndex;
             if (selectedIndex != -1)
             {
                 // Index 0 is the placeholder. State 0 makes the save handler ask the user to
@@ -205,8 +201,7 @@ namespace ReliefCenetersApp.View
                 }
                 else
                 {
-                    string selectedName = "";
-                    selectedName = statepicker.Items[selectedIndex];
+                    string selectedName = statepicker.Items[selectedIndex];
                     // stateIdCollection matches statepicker.Items index for index. The "*" entry
                     // at slot 0 belongs to the placeholder row.
                     string selectedId = stateIdCollection.ElementAt(selectedIndex);
@@ -232,9 +227,7 @@ namespace ReliefCenetersApp.View
         {
             if (Isclicked == 0)
             {
-                // With Isclicked at 0, this evaluates to 1. The value only guards against a second
-                // tap opening another viewer.
-                Isclicked = Isclicked + Isclicked + 1;
+                Isclicked = Isclicked + 1;
                 if (photoPath != "")
                 {
                     Navigation.PushModalAsync(new ImageView(photoPath));
@@ -255,7 +248,7 @@ namespace ReliefCenetersApp.View
                 {
                     if (Isclicked == 0)
                     {
-                        Isclicked = Isclicked + Isclicked + 1;
+                        Isclicked = Isclicked + 1;
                         string action = await DisplayActionSheet("Select Image From", "Cancel", null, "Gallery", "Camera");
                         if (action == "Gallery")
                         {
@@ -304,7 +297,7 @@ namespace ReliefCenetersApp.View
                                     return;
                                 else
                                 {
-                                    photoPath = file.Path.ToString();
+                                    photoPath = file.Path;
                                     // Keeps only the part after the last '/'. The save handler
                                     // sends this name for camera photos.
                                     cameraimageName = photoPath.Split('/').Last();
@@ -319,7 +312,7 @@ namespace ReliefCenetersApp.View
                                     return;
                                 }
                             }
-                            catch (Exception ex)
+                            catch (Exception)
                             {
                                 await DisplayAlert("Alert!", "This action could not be performed now.Please try again.", "OK");
                                 return;
@@ -329,7 +322,7 @@ namespace ReliefCenetersApp.View
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 Isclicked = 0;
                 await DisplayAlert("Alert!", "This action could not be performed now.Please try again.", "OK");
@@ -391,8 +384,7 @@ namespace ReliefCenetersApp.View
                                             // runs, and set back if the save fails.
                                             if (actionName == "Gallery")
                                             {
-                                                string Photofile = "";
-                                                Photofile = DateTime.Now.ToString("yyyyMMddHHmmss") + ".png";
+                                                string Photofile = DateTime.Now.ToString("yyyyMMddHHmmss") + ".png";
                                                 DependencyService.Get<ISendPicture>().sendImageCamera(photoPath, Photofile);
                                                 photoPath = Photofile;
                                             }
@@ -455,7 +447,7 @@ namespace ReliefCenetersApp.View
                     await Navigation.RemovePopupPageAsync(loadingPage);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // The photo upload failed, for example with the network down.
                 Isclicked = 0;
@@ -514,7 +506,7 @@ namespace ReliefCenetersApp.View
                 currentLat = position.Latitude.ToString(CultureInfo.InvariantCulture);
                 currentLong = position.Longitude.ToString(CultureInfo.InvariantCulture);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 if (tries < 3)
                 {
@@ -635,18 +627,9 @@ namespace ReliefCenetersApp.View
             var serviceURI = srf.ServiceURL + "SaveReliefCenter";
             try
             {
-                string chkconnection = "";
                 // Reachability is probed on port 80 with a 10000 ms timeout before posting. A
                 // failed probe shows an alert and returns 0.
-                if (await CrossConnectivity.Current.IsRemoteReachable("google.co.in", int.Parse(80.ToString()), 10000))
-                {
-                    chkconnection = "Connected";
-                }
-                else
-                {
-                    chkconnection = "No Connection";
-                }
-                if (chkconnection == "Connected")
+                if (await CrossConnectivity.Current.IsRemoteReachable("google.co.in", 80, 10000))
                 {
                     using HttpClient service = new HttpClient();
                     // Unlike the list loaders, this client gives up after 10 seconds. The
@@ -657,15 +640,13 @@ namespace ReliefCenetersApp.View
                     HttpResponseMessage response = await service.PostAsync(serviceURI, httpContent);
                     if (response.IsSuccessStatusCode)
                     {
-                        int returnVal = 0;
                         using (HttpContent content = response.Content)
                         {
                             // The response body must be a bare integer, the new shelter id.
                             // Anything else throws, and the catch then returns 0.
-                            returnVal = Convert.ToInt32(await content.ReadAsStringAsync());
+                            Id = Convert.ToInt32(await content.ReadAsStringAsync());
                             IsBusy = false;
 
-                            Id = returnVal;
                             userInfoModel.m_userId = Login.userObj.m_userId;
                             userInfoModel.m_Name = Login.userObj.m_Name;
                             userInfoModel.deviceIMEI = Login.userObj.deviceIMEI;
@@ -688,7 +669,7 @@ namespace ReliefCenetersApp.View
                     await DisplayAlert("Alert!", "Please Check Internet Connection and try again!!!", "OK");
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 await DisplayAlert("Alert!", "This action could not be performed now.Please try again.", "OK");
                 Id = 0;
@@ -702,9 +683,8 @@ namespace ReliefCenetersApp.View
 
         public async Task<int> BindDropdownstate()
         {
-            HttpClient client;
             // Responses larger than 256000 bytes fail and are reported through the catch block.
-            client = new HttpClient() { MaxResponseContentBufferSize = 256000 };
+            HttpClient client = new HttpClient() { MaxResponseContentBufferSize = 256000 };
             var serviceURI = srf.ServiceURL + "GetStateList?userId=" + Login.userObj.m_userId;
             lock (this)
             {
@@ -756,7 +736,7 @@ namespace ReliefCenetersApp.View
                 // A return value of 1 means the request completed, even when no states were found.
                 return 1;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 await DisplayAlert("Alert!", "This action could not be performed now.", "OK");
                 return 0;
@@ -770,8 +750,7 @@ namespace ReliefCenetersApp.View
 
         public async Task<int> BindDropdowndistrict()
         {
-            HttpClient client;
-            client = new HttpClient() { MaxResponseContentBufferSize = 256000 };
+            HttpClient client = new HttpClient() { MaxResponseContentBufferSize = 256000 };
             var serviceURI = srf.ServiceURL + "DistrictList?userId=" + Login.userObj.m_userId;
             lock (this)
             {
@@ -822,7 +801,7 @@ namespace ReliefCenetersApp.View
                 }
                 return 1;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 await DisplayAlert("Relief Desk", "This action could not be performed now.", "OK");
                 return 0;

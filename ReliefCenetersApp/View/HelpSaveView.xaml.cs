@@ -214,7 +214,7 @@ namespace ReliefCenetersApp.View
 
                             if (file == null)
                                 return;
-                            photoPath = file.Path.ToString();
+                            photoPath = file.Path;
                             // Only the file name is kept for the upload. The full path stays in
                             // photoPath for the preview and the zoom view.
                             cameraimageName = photoPath.Split('/').Last();
@@ -230,7 +230,7 @@ namespace ReliefCenetersApp.View
 
 
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                             await DisplayAlert("Alert!", "This action could not be performed now.Please try again.", "OK");
                             return;
@@ -239,7 +239,7 @@ namespace ReliefCenetersApp.View
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 await DisplayAlert("Alert!", "This action could not be performed now.Please try again.", "OK");
             }
@@ -309,7 +309,7 @@ namespace ReliefCenetersApp.View
                 }
                 return 0;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 await DisplayAlert("Alert!", "This action could not be performed now.Please try again.", "OK");
                 return 0;

@@ -34,11 +34,9 @@ namespace ReliefCenetersApp.View
         private async void CustListView_Refreshing(object sender, EventArgs e)
         {
            
-            var iscon1 = CrossConnectivity.Current;
             // Reachability means a TCP connection to port 80 of the host within 10000 ms; a device
             // can be online and still fail this check.
-            var internalavavalable = await iscon1.IsRemoteReachable("google.co.in", Int32.Parse("80"), 10000) ? "Connected" : "No Connection";
-            if (internalavavalable == "Connected")
+            if (await CrossConnectivity.Current.IsRemoteReachable("google.co.in", 80, 10000))
             {
                 // The list stays visible and the empty-state controls are hidden before loading,
                 // so a refresh that now returns data does not keep showing the empty state.
@@ -49,8 +47,7 @@ namespace ReliefCenetersApp.View
                 custListView.IsRefreshing = true;
                 // lat and lon are never assigned in this class, so they are always 0.0 when passed
                 // here.
-                Int32 Ncount = await helpLineViewModel.GetHelpLineList(lat, lon);
-                connectionState = Ncount;
+                connectionState = await helpLineViewModel.GetHelpLineList(lat, lon);
                 // Result codes from GetHelpLineList: 2 shows the no-internet alert and 3 the
                 // generic failure alert; any other value shows no alert.
                 if (connectionState == 2)
@@ -89,17 +86,13 @@ namespace ReliefCenetersApp.View
         {
             // Isclicked is reset each time the page appears.
             Isclicked = 0;
-            var iscon1 = CrossConnectivity.Current;
-            var internalavavalable = await iscon1.IsRemoteReachable("google.co.in", Int32.Parse("80"), 10000) ? "Connected" : "No Connection";
-
-            if (internalavavalable == "Connected")
+            if (await CrossConnectivity.Current.IsRemoteReachable("google.co.in", 80, 10000))
             {
                 custListView.IsRefreshing = true;
                 custListView.IsVisible = true;
                 lblrecord.IsVisible = btnreshresh.IsVisible = false;
                 helpLineViewModel = HelpLineViewModel.getSharedInstance(custListView);
-                Int32 Ncount = await helpLineViewModel.GetHelpLineList(lat, lon);
-                connectionState = Ncount;
+                connectionState = await helpLineViewModel.GetHelpLineList(lat, lon);
                 if (connectionState == 2)
                 {
                     await DisplayAlert("Alert!", "Please Check Internet Connection and try again!!!", "OK");
@@ -162,14 +155,10 @@ namespace ReliefCenetersApp.View
                 custListView.IsRefreshing = true;
                 custListView.IsVisible = true;
                 lblrecord.IsVisible = btnreshresh.IsVisible = false;
-                var iscon1 = CrossConnectivity.Current;
-                var internalavavalable = await iscon1.IsRemoteReachable("google.co.in", Int32.Parse("80"), 10000) ? "Connected" : "No Connection";
-
-                if (internalavavalable == "Connected")
+                if (await CrossConnectivity.Current.IsRemoteReachable("google.co.in", 80, 10000))
                 {
                     helpLineViewModel = HelpLineViewModel.getSharedInstance(custListView);
-                    Int32 Ncount = await helpLineViewModel.GetHelpLineList(lat, lon);
-                    connectionState = Ncount;
+                    connectionState = await helpLineViewModel.GetHelpLineList(lat, lon);
                     if (connectionState == 2)
                     {
                         await DisplayAlert("Alert!", "Please Check Internet Connection and try again!!!", "OK");
@@ -192,7 +181,7 @@ namespace ReliefCenetersApp.View
 
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 await DisplayAlert("Alert!", "This action could not be performed now.Please try again.", "OK");
             }

@@ -42,8 +42,8 @@ namespace ReliefCenetersApp.View
             this.deviceinfo = DependencyService.Get<IDeviceInfo>().deviceDetails();
             // deviceDetails is split on '/', with the first part taken as the IMEI and the last as
             // the phone. A string without '/' gives the same value to both.
-            this.IMEI = this.deviceinfo.Split(new char[] { '/' }).First<string>();
-            this.phn = this.deviceinfo.Split(new char[] { '/' }).Last<string>();
+            this.IMEI = this.deviceinfo.Split('/').First();
+            this.phn = this.deviceinfo.Split('/').Last();
             // "0" means no phone number was found on the device, so the field is left empty for
             // the user to fill in.
             if (this.phn == "0")
@@ -54,12 +54,12 @@ namespace ReliefCenetersApp.View
             {
                 this.txtphn.Text = this.phn;
             }
-            base.Appearing += new EventHandler(this.Login_Appearing);
+            base.Appearing += this.Login_Appearing;
             TapGestureRecognizer tapGestureRecognizer = new TapGestureRecognizer();
-            tapGestureRecognizer.Tapped += new EventHandler(this.TapImagelogin_Tapped);
+            tapGestureRecognizer.Tapped += this.TapImagelogin_Tapped;
             this.btnlogin.GestureRecognizers.Add(tapGestureRecognizer);
             this.lbltext.Text = "By logging in, you agree to the Terms & Conditions and Privacy Policy of Relief Center. You also agree and allow Relief Center to capture, share and use your location.";
-            this.txtphn.TextChanged += new EventHandler<TextChangedEventArgs>(this.Txtphn_TextChanged);
+            this.txtphn.TextChanged += this.Txtphn_TextChanged;
         }
 
         private void Txtphn_TextChanged(object sender, TextChangedEventArgs e)
@@ -202,8 +202,8 @@ namespace ReliefCenetersApp.View
         private async Task<int> SaveUserAsync(string username, string phone)
         {
             this.deviceinfo = DependencyService.Get<IDeviceInfo>().deviceDetails();
-            this.IMEI = this.deviceinfo.Split(new char[] { '/' }).First<string>();
-            this.phn = this.deviceinfo.Split(new char[] { '/' }).Last<string>();
+            this.IMEI = this.deviceinfo.Split('/').First();
+            this.phn = this.deviceinfo.Split('/').Last();
             string name = this.txtname.Text;
             // Slashes are stripped from the name and the mobile number before sending, and the
             // cleaned text is written back to the entries.
@@ -223,7 +223,7 @@ namespace ReliefCenetersApp.View
             };
             // Registration is attempted only if a well-known host answers on port 80 within 10000
             // ms; otherwise the result is 0, which the tap handler reports as bad login details.
-            if (await CrossConnectivity.Current.IsRemoteReachable("google.co.in", int.Parse(80.ToString()), 10000))
+            if (await CrossConnectivity.Current.IsRemoteReachable("google.co.in", 80, 10000))
             {
                 // IsBusy guards against two overlapping requests from this page; a second call
                 // while one is in flight returns 0 without posting.
@@ -292,7 +292,7 @@ namespace ReliefCenetersApp.View
         {
             // Same reachability and IsBusy gate as SaveUserAsync. A return of 1 means only that
             // the status code was a success, since the body is not read.
-            if (await CrossConnectivity.Current.IsRemoteReachable("google.co.in", int.Parse(80.ToString()), 10000))
+            if (await CrossConnectivity.Current.IsRemoteReachable("google.co.in", 80, 10000))
             {
                 if (base.IsBusy)
                 {
@@ -347,12 +347,12 @@ namespace ReliefCenetersApp.View
                     // The handler keeps currentLat and currentLong updated whenever the plugin
                     // raises PositionChanged. It is removed first, so repeated Appearing events
                     // keep one.
-                    locatorobj.PositionChanged -= new EventHandler<PositionEventArgs>(this.Locator_PositionChanged);
-                    locatorobj.PositionChanged += new EventHandler<PositionEventArgs>(this.Locator_PositionChanged);
+                    locatorobj.PositionChanged -= this.Locator_PositionChanged;
+                    locatorobj.PositionChanged += this.Locator_PositionChanged;
                     locatorobj.DesiredAccuracy = 50.0;
                     // Waits at most 5 seconds for a fix at the requested 50 m accuracy. A timeout
                     // or any other exception gives 0, and the coordinates are left unchanged.
-                    Plugin.Geolocator.Abstractions.Position position = await locatorobj.GetPositionAsync(new TimeSpan?(TimeSpan.FromSeconds(5.0)), null, false);
+                    Plugin.Geolocator.Abstractions.Position position = await locatorobj.GetPositionAsync(TimeSpan.FromSeconds(5.0), null, false);
                     if (position == null)
                     {
                         await this.DisplayAlert("Location", "Check Location Service is on.", "OK");

@@ -58,7 +58,7 @@ namespace ReliefCenetersApp.View
             btnhelp.GestureRecognizers.Add(tapGestureRecognizer);
 
             var tapGestureRecognizer1 = new TapGestureRecognizer();
-            tapGestureRecognizer1.Tapped += TapImagesafe_Tapped; ;
+            tapGestureRecognizer1.Tapped += TapImagesafe_Tapped;
             btnsafe.GestureRecognizers.Add(tapGestureRecognizer1);
 
             var tapGestureRecognizer2 = new TapGestureRecognizer();
@@ -85,7 +85,7 @@ namespace ReliefCenetersApp.View
             btnhelp.GestureRecognizers.Add(tapGestureRecognizer);
 
             var tapGestureRecognizer1 = new TapGestureRecognizer();
-            tapGestureRecognizer1.Tapped += TapImagesafe_Tapped;;
+            tapGestureRecognizer1.Tapped += TapImagesafe_Tapped;
             btnsafe.GestureRecognizers.Add(tapGestureRecognizer1);
 
             var tapGestureRecognizer2 = new TapGestureRecognizer();
@@ -155,8 +155,7 @@ namespace ReliefCenetersApp.View
                             foreach (MapModel center in lst) {
                                 // The service may send the text "Null" inside phone numbers. It is
                                 // removed so the pin shows an empty or partial number.
-                                var a = center.phn.Replace("Null", "");
-                                center.phn = a;
+                                center.phn = center.phn.Replace("Null", "");
 
                                 var position = new Position(center.lat, center.lon); // Latitude, Longitude
 
@@ -198,7 +197,7 @@ namespace ReliefCenetersApp.View
                         }
                     }
                 }
-                catch (Exception E)
+                catch (Exception)
                 {
                     if (currentLat != "Null")
                     {
@@ -377,8 +376,7 @@ namespace ReliefCenetersApp.View
                         MyMap.Pins.Clear();
                         foreach (MapModel center in lst) {
 
-                            var a = center.phn.Replace("Null", "");
-                            center.phn = a;
+                            center.phn = center.phn.Replace("Null", "");
 
                             var position = new Position(center.lat, center.lon); // Latitude, Longitude
 
@@ -420,7 +418,7 @@ namespace ReliefCenetersApp.View
                     }
                 }
             }
-            catch(Exception E)
+            catch(Exception)
             {
                 if (currentLat != "Null")
                 {
@@ -500,7 +498,7 @@ namespace ReliefCenetersApp.View
 
                 return 1;
             }
-            catch (Exception E)
+            catch (Exception)
             {
                 await DisplayAlert("Alert!", "This action could not be performed now.Please try again.", "OK");
                 return 3;
@@ -528,15 +526,14 @@ namespace ReliefCenetersApp.View
 
                     using (HttpContent content = response.Content)
                     {
-                        var ms = content.ReadAsStringAsync();
-                        imgpath = await ms;
+                        imgpath = await content.ReadAsStringAsync();
                         bannerfooter.Source = imgpath;
 
                     }
                 }
                 return 1;
             }
-            catch (Exception E)
+            catch (Exception)
             {
                 await DisplayAlert("Alert!", "This action could not be performed now.Please try again.", "OK");
                 return 3;
@@ -594,7 +591,7 @@ namespace ReliefCenetersApp.View
                     await GetLocation(tries + 1);
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 await DisplayAlert("Location", "Check Location Service is on.", "OK");
                 if (tries < 3)
@@ -698,7 +695,7 @@ namespace ReliefCenetersApp.View
                     }
                 }
             }
-            catch (Exception E)
+            catch (Exception)
             {
                 await DisplayAlert("Alert!", "This action could not be performed now.Please try again.", "OK");
                 i = 0;
@@ -758,7 +755,7 @@ namespace ReliefCenetersApp.View
                     }
                 }
             }
-            catch (Exception E)
+            catch (Exception)
             {
                 await DisplayAlert("Alert!", "This action could not be performed now.Please try again.", "OK");
                 i = 0;

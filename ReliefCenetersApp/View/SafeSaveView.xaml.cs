@@ -217,7 +217,7 @@ namespace ReliefCenetersApp.View
                         if (file == null)
                             return;
 
-                        photoPath = file.Path.ToString();
+                        photoPath = file.Path;
                         // The camera file name is the last '/' segment of the stored path. For a
                         // path ending in MServiceTicketing/yyyyMMddHHmmss.png, the name is
                         // yyyyMMddHHmmss.png.
@@ -236,16 +236,14 @@ namespace ReliefCenetersApp.View
                             return stream;
                         });
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        string val = ex.Message;
                         await DisplayAlert("Alert!", "This action could not be performed now.Please try again.", "OK");
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string val = ex.Message;
                 await DisplayAlert("Alert!", "This action could not be performed now.Please try again.", "OK");
             }
         }
@@ -288,7 +286,7 @@ namespace ReliefCenetersApp.View
                 txtname.Text = "1";
             }
 
-            ReliefCenetersApp.Model.Update update = new ReliefCenetersApp.Model.Update();
+            Update update = new Update();
 
             update.lat = currentLat;
             update.lon = currentLong;
@@ -318,9 +316,8 @@ namespace ReliefCenetersApp.View
                 return result;
             }
 
-            catch (Exception ex)
+            catch (Exception)
             {
-                string err = ex.Message;
                  await DisplayAlert("Alert!", "This action could not be performed now.Please try again.", "OK");
                 result = 0;
                 

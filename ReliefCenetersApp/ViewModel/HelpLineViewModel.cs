@@ -130,8 +130,7 @@ namespace ReliefCenetersApp.ViewModel
         /// </summary>
         public async Task<Int32> GetHelpLineList(Double lat,Double lon)
         {
-            String CheckNet = await CrossConnectivity.Current.IsRemoteReachable("google.co.in", port: Int32.Parse("80"), msTimeout: 10000) ? "Connected" : "No Connection";
-            if (CheckNet == "Connected")
+            if (await CrossConnectivity.Current.IsRemoteReachable("google.co.in", port: 80, msTimeout: 10000))
             {
 
 
@@ -179,7 +178,7 @@ namespace ReliefCenetersApp.ViewModel
                 {
                     return 3;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     return 3;
                 }
