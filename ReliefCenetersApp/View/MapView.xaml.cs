@@ -283,11 +283,11 @@ namespace ReliefCenetersApp.View
             IsBusy = true;
             LoadingPopupPage loadingPage = new LoadingPopupPage();
             await Navigation.PushPopupAsync(loadingPage, true);
-            int a = await SaveSafe();
+            int safeRequestId = await SaveSafe();
 
             // SaveSafe returns the id issued by the server, or 0 on failure. Only a positive id
             // leads on to the details page, which gets that id along with the position.
-            if (a > 0)
+            if (safeRequestId > 0)
             {
 
                 if (currentLat != "Null")
@@ -320,13 +320,13 @@ namespace ReliefCenetersApp.View
             IsBusy = true;
             LoadingPopupPage loadingPage = new LoadingPopupPage();
             await Navigation.PushPopupAsync(loadingPage, true);
-            int b = await SaveHelp();
+            int helpRequestId = await SaveHelp();
 
             // The loading popup is closed before the alert here. In the Safe handler it is closed
             // after the main page has already been replaced.
             await Navigation.RemovePopupPageAsync(loadingPage, true);
 
-            if (b>0)
+            if (helpRequestId>0)
             {
                 if (currentLat != "Null")
                 {
